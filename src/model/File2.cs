@@ -1,0 +1,991 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    private const int StringSize = 28;
+    private const int StringLengthOffset = 16;
+    private const int StringCapacityOffset = 20;
+    private const uint SmallBufferSize = 8u;
+    private const uint SmallCapacity = 7u;
+    private const uint MaxElementCount = 153391689u;
+    private const int VectorFirst = 0;
+    private const int VectorLast = 1;
+    private const int VectorEnd = 2;
+    private const int VectorAllocatorOffset = 12;
+
+    internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.adu* _Al)
+    {
+        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
+        fxt(_First, _Count, _Pval, _Al, 0, tag);
+    }
+
+    internal static unsafe void DestroyRange(std.gj* _First, std.gj* _Last, std.afm* _Al)
+    {
+        std.gj* next = _First;
+        if (_First != _Last)
+        {
+            do
+            {
+                if (SmallBufferSize <= *(uint*)((byte*)next + StringCapacityOffset))
+                {
+                    delete(*(void**)next);
+                }
+                *(uint*)((byte*)next + StringCapacityOffset) = SmallCapacity;
+                *(uint*)((byte*)next + StringLengthOffset) = 0u;
+                *(char*)next = '\0';
+                next = (std.gj*)((byte*)next + StringSize);
+            } while (next != _Last);
+        }
+    }
+
+    internal static unsafe void ReleaseCharacterSet(boost.algorithm.detail.afp* characterSet)
+    {
+        if (*(uint*)((byte*)characterSet + 16) > 8u)
+        {
+            void* storage = *(void**)characterSet;
+            if (storage != null)
+            {
+                ggw(storage);
+            }
+        }
+    }
+
+    internal static unsafe void ConstructFileName(std.adu* allocator, FileName* _Ptr, FileName* _Val)
+    {
+        if (_Ptr == null)
+        {
+            return;
+        }
+        bool constructed = false;
+        try
+        {
+            *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
+            *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
+            *(char*)_Ptr = '\0';
+            dpq((std.gj*)_Ptr, (std.gj*)_Val, 0u, uint.MaxValue);
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)_Ptr, (void*)_Ptr);
+            }
+        }
+    }
+
+    internal static unsafe std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* tag, std.ada* iterator)
+    {
+        return tag;
+    }
+
+    internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.adu* _Al)
+    {
+        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
+        return fzx(_First, _Last, _Dest, _Al, 0, tag);
+    }
+
+    internal static unsafe FileName* FileNameValueType(FileName* value)
+    {
+        return null;
+    }
+
+    internal static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(std.gj* source, std.gj* destination)
+    {
+        return default(std._Nonscalar_ptr_iterator_tag);
+    }
+
+    internal static unsafe void DestroyRange(std.gj* _First, std.gj* _Last, std.afm* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    {
+        if (_First != _Last)
+        {
+            do
+            {
+                if (SmallBufferSize <= *(uint*)((byte*)_First + StringCapacityOffset))
+                {
+                    delete(*(void**)_First);
+                }
+                *(uint*)((byte*)_First + StringCapacityOffset) = SmallCapacity;
+                *(uint*)((byte*)_First + StringLengthOffset) = 0u;
+                *(char*)_First = '\0';
+                _First = (std.gj*)((byte*)_First + StringSize);
+            } while (_First != _Last);
+        }
+    }
+
+    internal static unsafe void DestroyIterator(boost.afs* iterator)
+    {
+        fxv((boost.algorithm.afr*)iterator);
+    }
+
+    [SpecialName]
+    internal static unsafe boost.afs* AssignIterator(boost.afs* iterator, boost.afs* other)
+    {
+        fyb((boost.algorithm.afr*)iterator, (boost.algorithm.afr*)other);
+        return iterator;
+    }
+
+    internal static unsafe void DestroyIterator(boost.aft* iterator)
+    {
+        fxv((boost.algorithm.afr*)iterator);
+    }
+
+    [SpecialName]
+    internal static unsafe boost.aft* AssignIterator(boost.aft* iterator, boost.aft* other)
+    {
+        fyb((boost.algorithm.afr*)iterator, (boost.algorithm.afr*)other);
+        return iterator;
+    }
+
+    internal static unsafe void SwapVectors(std.afl* vector, std.afl* _Right)
+    {
+        if (vector != _Right)
+        {
+            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            std.gj** left = (std.gj**)vector;
+            std.gj** right = (std.gj**)_Right;
+            std.gj* first = left[VectorFirst];
+            left[VectorFirst] = right[VectorFirst];
+            right[VectorFirst] = first;
+            std.gj* last = left[VectorLast];
+            left[VectorLast] = right[VectorLast];
+            right[VectorLast] = last;
+            std.gj* end = left[VectorEnd];
+            left[VectorEnd] = right[VectorEnd];
+            right[VectorEnd] = end;
+        }
+    }
+
+    internal static unsafe std.afl* MoveConstructVector(std.afl* vector, std.afl* _Right)
+    {
+        std.gj** left = (std.gj**)vector;
+        left[VectorFirst] = null;
+        left[VectorLast] = null;
+        left[VectorEnd] = null;
+        if (vector != _Right)
+        {
+            fwe(vector);
+            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            std.gj** right = (std.gj**)_Right;
+            left[VectorFirst] = right[VectorFirst];
+            left[VectorLast] = right[VectorLast];
+            left[VectorEnd] = right[VectorEnd];
+            right[VectorFirst] = null;
+            right[VectorLast] = null;
+            right[VectorEnd] = null;
+        }
+        return vector;
+    }
+
+    internal static unsafe std.afl* MoveAssignVector(std.afl* vector, std.afl* _Right)
+    {
+        if (vector != _Right)
+        {
+            fwe(vector);
+            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            std.gj** left = (std.gj**)vector;
+            std.gj** right = (std.gj**)_Right;
+            left[VectorFirst] = right[VectorFirst];
+            left[VectorLast] = right[VectorLast];
+            left[VectorEnd] = right[VectorEnd];
+            right[VectorFirst] = null;
+            right[VectorLast] = null;
+            right[VectorEnd] = null;
+        }
+        return vector;
+    }
+
+    internal static unsafe boost.afq* InitializeIteratorRange(boost.afq* range)
+    {
+        int* words = (int*)range;
+        words[0] = 0;
+        words[1] = 0;
+        return range;
+    }
+
+    internal static unsafe boost.algorithm.detail.afv* InitializeFunction(boost.algorithm.detail.afv* function)
+    {
+        *(void**)function = null;
+        return function;
+    }
+
+    [SpecialName]
+    internal static unsafe boost.algorithm.detail.afv* CopyFunction(boost.algorithm.detail.afv* function, boost.algorithm.detail.afv* Other)
+    {
+        *(void**)function = null;
+        fyt((boost.afw*)function, (boost.afw*)Other);
+        return function;
+    }
+
+    internal static unsafe void AssignRvalue(std.afl* vector, std.afl* _Right)
+    {
+        if (vector != _Right)
+        {
+            fwe(vector);
+            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            std.gj** left = (std.gj**)vector;
+            std.gj** right = (std.gj**)_Right;
+            left[VectorFirst] = right[VectorFirst];
+            left[VectorLast] = right[VectorLast];
+            left[VectorEnd] = right[VectorEnd];
+            right[VectorFirst] = null;
+            right[VectorLast] = null;
+            right[VectorEnd] = null;
+        }
+    }
+
+    internal static unsafe boost.afw* InitializeFunction(boost.afw* function)
+    {
+        *(void**)function = null;
+        return function;
+    }
+
+    [SpecialName]
+    internal static unsafe boost.afw* CopyFunction(boost.afw* function, boost.afw* f)
+    {
+        *(void**)function = null;
+        fyt(function, f);
+        return function;
+    }
+
+    internal static unsafe void PushBack(std.afl* vector, std.gj* _Val)
+    {
+        std.gj** fields = (std.gj**)vector;
+        std.gj* last = fields[VectorLast];
+        std.gj* source = _Val;
+        if (_Val < last && fields[VectorFirst] <= _Val)
+        {
+            long index = ((byte*)_Val - (byte*)fields[VectorFirst]) / StringSize;
+            if (last == fields[VectorEnd])
+            {
+                fyx(vector, 1u);
+            }
+            source = (std.gj*)((byte*)fields[VectorFirst] + index * StringSize);
+        }
+        else if (last == fields[VectorEnd])
+        {
+            fyx(vector, 1u);
+        }
+        std.gj* element = fields[VectorLast];
+        bool constructed = false;
+        try
+        {
+            if (element != null)
+            {
+                *(uint*)((byte*)element + StringCapacityOffset) = SmallCapacity;
+                *(uint*)((byte*)element + StringLengthOffset) = 0u;
+                *(char*)element = '\0';
+                gmg(element, source);
+            }
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)element, (void*)element);
+            }
+        }
+        fields[VectorLast] = (std.gj*)((byte*)fields[VectorLast] + StringSize);
+    }
+
+    internal static unsafe std.afm* GetAllocator(std.afl* vector, std.afm* allocator)
+    {
+        return allocator;
+    }
+
+    internal static unsafe std.gj* IteratorTarget(std.afi* iterator)
+    {
+        return *(std.gj**)iterator;
+    }
+
+    internal static unsafe std.afi* IteratorIncrement(std.afi* iterator)
+    {
+        *(std.gj**)iterator = (std.gj*)((byte*)*(std.gj**)iterator + StringSize);
+        return iterator;
+    }
+
+    internal static unsafe boost.detail.function.afx* GetVtable(boost.afw* function)
+    {
+        return (boost.detail.function.afx*)(*(int*)function & -2);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsInside(std.afl* vector, std.gj* _Ptr)
+    {
+        std.gj** fields = (std.gj**)vector;
+        return _Ptr < fields[VectorLast] && fields[VectorFirst] <= _Ptr;
+    }
+
+    internal static unsafe void OrphanRange(std.afl* vector, std.gj* first, std.gj* last)
+    {
+    }
+
+    internal static unsafe uint Capacity(std.afl* vector)
+    {
+        std.gj** fields = (std.gj**)vector;
+        return (uint)(((byte*)fields[VectorEnd] - (byte*)fields[VectorFirst]) / StringSize);
+    }
+
+    internal static unsafe uint Size(std.afl* vector)
+    {
+        std.gj** fields = (std.gj**)vector;
+        return (uint)(((byte*)fields[VectorLast] - (byte*)fields[VectorFirst]) / StringSize);
+    }
+
+    internal static unsafe uint MaxSize(std.afl* vector)
+    {
+        return MaxElementCount;
+    }
+
+    internal static unsafe uint GrowTo(std.afl* vector, uint _Count)
+    {
+        std.gj** fields = (std.gj**)vector;
+        uint capacity = (uint)(((byte*)fields[VectorEnd] - (byte*)fields[VectorFirst]) / StringSize);
+        uint half = capacity >> 1;
+        uint newCapacity;
+        if (MaxElementCount - half < capacity)
+        {
+            newCapacity = 0u;
+        }
+        else
+        {
+            newCapacity = half + capacity;
+        }
+        if (newCapacity < _Count)
+        {
+            newCapacity = _Count;
+        }
+        return newCapacity;
+    }
+
+    internal static unsafe std.gj* Allocate(std.afm* allocator, uint _Count)
+    {
+        return gaj(_Count, 0);
+    }
+
+    internal static unsafe uint MaxSize(std.afm* allocator)
+    {
+        return MaxElementCount;
+    }
+
+    internal static unsafe int ReleaseString(std.gj* str)
+    {
+        uint* capacity = (uint*)((byte*)str + StringCapacityOffset);
+        if (SmallBufferSize <= *capacity)
+        {
+            delete(*(void**)str);
+        }
+        *capacity = SmallCapacity;
+        *(uint*)((byte*)str + StringLengthOffset) = 0u;
+        *(char*)str = '\0';
+        return 0;
+    }
+
+    internal static unsafe void Sort(char* _First, char* _Last)
+    {
+        gav(_First, _Last, (int)(_Last - _First));
+    }
+
+    internal static unsafe FileName* Rotate(FileName* _First, FileName* _Mid, FileName* _Last)
+    {
+        if (_First != _Mid && _Mid != _Last)
+        {
+            RotateCycles(_First, _Mid, _Last, null, null);
+            _First = (FileName*)((byte*)_First + ((byte*)_Last - (byte*)_Mid) / StringSize * StringSize);
+        }
+        return _First;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool Equal(FileName* _First1, FileName* _Last1, FileName* _First2)
+    {
+        if (_First1 != _Last1)
+        {
+            long offset = (byte*)_First2 - (byte*)_First1;
+            do
+            {
+                if (!ggn(_First1, (FileName*)((byte*)_First1 + offset)))
+                {
+                    return false;
+                }
+                _First1 = (FileName*)((byte*)_First1 + StringSize);
+            } while (_First1 != _Last1);
+        }
+        return true;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool LexicographicalCompare(FileName* _First1, FileName* _Last1, FileName* _First2, FileName* _Last2)
+    {
+        for (; _First1 != _Last1; _First1 = (FileName*)((byte*)_First1 + StringSize), _First2 = (FileName*)((byte*)_First2 + StringSize))
+        {
+            if (_First2 == _Last2)
+            {
+                return false;
+            }
+            if (ggp(_First1, _First2))
+            {
+                return true;
+            }
+            if (ggp(_First2, _First1))
+            {
+                return false;
+            }
+        }
+        return _First2 != _Last2;
+    }
+
+    internal static unsafe void Destroy(std.afm* _Alval, std.gj* _Pdest)
+    {
+        if (SmallBufferSize <= *(uint*)((byte*)_Pdest + StringCapacityOffset))
+        {
+            delete(*(void**)_Pdest);
+        }
+        *(uint*)((byte*)_Pdest + StringCapacityOffset) = SmallCapacity;
+        *(uint*)((byte*)_Pdest + StringLengthOffset) = 0u;
+        *(char*)_Pdest = '\0';
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool AllocatorsEqual(std.afm* left, std.afm* right)
+    {
+        return true;
+    }
+
+    internal static unsafe void SwapPointers(std.gj** _Left, std.gj** _Right)
+    {
+        std.gj* temp = *_Left;
+        *_Left = *_Right;
+        *_Right = temp;
+    }
+
+    internal static unsafe std.afl* MoveVector(std.afl* _Arg)
+    {
+        return _Arg;
+    }
+
+    internal static unsafe std.afl* ForwardVector(std.afl* _Arg)
+    {
+        return _Arg;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool AllocatorsDiffer(std.afm* _Left, std.afm* _Right)
+    {
+        return false;
+    }
+
+    internal static unsafe std.gj* ForwardString(std.gj* _Val)
+    {
+        return _Val;
+    }
+
+    internal static unsafe void ConstructString(std.afm* _Alval, std.gj* _Pdest, std.gj* _Src)
+    {
+        if (_Pdest == null)
+        {
+            return;
+        }
+        bool constructed = false;
+        try
+        {
+            *(uint*)((byte*)_Pdest + StringCapacityOffset) = SmallCapacity;
+            *(uint*)((byte*)_Pdest + StringLengthOffset) = 0u;
+            *(char*)_Pdest = '\0';
+            gmg(_Pdest, _Src);
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)_Pdest, (void*)_Pdest);
+            }
+        }
+    }
+
+    internal static unsafe std.gj* CopyConstructRange(std.gj* _First, std.gj* _Last, std.gj* _Dest)
+    {
+        std.gj* next = _First;
+        std.gj* destNext = _Dest;
+        if (_First != _Last)
+        {
+            do
+            {
+                gmg(destNext, next);
+                destNext = (std.gj*)((byte*)destNext + StringSize);
+                next = (std.gj*)((byte*)next + StringSize);
+            } while (next != _Last);
+        }
+        return destNext;
+    }
+
+    internal static unsafe std.gj* UninitializedMove(std.afl* vector, std.gj* _First, std.gj* _Last, std.gj* _Ptr)
+    {
+        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
+        return gcg(_First, _Last, _Ptr, (std.afm*)((byte*)vector + VectorAllocatorOffset), 0, tag);
+    }
+
+    internal static unsafe void ConstructElement(std.afm* allocator, std.gj* _Ptr, std.gj* _Val)
+    {
+        if (_Ptr == null)
+        {
+            return;
+        }
+        bool constructed = false;
+        try
+        {
+            *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
+            *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
+            *(char*)_Ptr = '\0';
+            gmg(_Ptr, _Val);
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete((void*)_Ptr, (void*)_Ptr);
+            }
+        }
+    }
+
+    internal static unsafe void DestroyElement(std.afm* allocator, std.gj* _Ptr)
+    {
+        if (SmallBufferSize <= *(uint*)((byte*)_Ptr + StringCapacityOffset))
+        {
+            delete(*(void**)_Ptr);
+        }
+        *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
+        *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
+        *(char*)_Ptr = '\0';
+    }
+
+    internal static unsafe FileName* IteratorBase(std.ada* iterator)
+    {
+        return *(FileName**)iterator;
+    }
+
+    internal static unsafe boost.afs* ConstructIterator(boost.afs* iterator, boost.algorithm.afr* x, boost.algorithm.detail.afg f)
+    {
+        fyb((boost.algorithm.afr*)iterator, x);
+        return iterator;
+    }
+
+    internal static unsafe boost.aft* ConstructIterator(boost.aft* iterator, boost.algorithm.afr* iter)
+    {
+        fyb((boost.algorithm.afr*)iterator, iter);
+        return iterator;
+    }
+
+    internal static unsafe char* CopyChars(char* _First, char* _Last, char* _Dest)
+    {
+        uint byteCount = (uint)((_Last - _First) * 2);
+        memmove(_Dest, _First, byteCount);
+        return (char*)((byte*)_Dest + byteCount);
+    }
+
+    internal static unsafe char** AssignPointer(char** _Dest, char* _Src)
+    {
+        *_Dest = _Src;
+        return _Dest;
+    }
+
+    internal static unsafe boost.detail.afy* TraversalCategory(boost.detail.afy* category, boost.afs* iterator)
+    {
+        return category;
+    }
+
+    internal static unsafe FileName* UncheckedFileName(FileName* _Src)
+    {
+        return _Src;
+    }
+
+    internal static unsafe std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* tag, FileName** iterator)
+    {
+        return tag;
+    }
+
+    internal static unsafe void Rotate(FileName* _First, FileName* _Mid, FileName* _Last, std.random_access_iterator_tag __unnamed003)
+    {
+        RotateCycles(_First, _Mid, _Last, null, null);
+    }
+
+    internal static unsafe int Distance(FileName* _First, FileName* _Last)
+    {
+        return (int)(((byte*)_Last - (byte*)_First) / StringSize);
+    }
+
+    internal static unsafe void Advance(FileName** _Where, int _Off)
+    {
+        *_Where = (FileName*)((byte*)*_Where + _Off * StringSize);
+    }
+
+    internal static unsafe std.gj** ForwardPointer(std.gj** _Arg)
+    {
+        return _Arg;
+    }
+
+    internal static unsafe std.gj* CopyConstructRange(std.gj* _First, std.gj* _Last, std.gj* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    {
+        if (_First != _Last)
+        {
+            do
+            {
+                gmg(_Dest, _First);
+                _Dest = (std.gj*)((byte*)_Dest + StringSize);
+                _First = (std.gj*)((byte*)_First + StringSize);
+            } while (_First != _Last);
+        }
+        return _Dest;
+    }
+
+    internal static unsafe std.gj* UninitializedCopy(std.gj* _First, std.gj* _Last, std.gj* _Dest, std.afm* _Al)
+    {
+        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
+        return gcg(_First, _Last, _Dest, _Al, 0, tag);
+    }
+
+    internal static unsafe void DestroyString(std.gj* _Ptr)
+    {
+        if (SmallBufferSize <= *(uint*)((byte*)_Ptr + StringCapacityOffset))
+        {
+            delete(*(void**)_Ptr);
+        }
+        *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
+        *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
+        *(char*)_Ptr = '\0';
+    }
+
+    internal static unsafe void* DestroyAndFree(std.gj* str, uint flags)
+    {
+        if (SmallBufferSize <= *(uint*)((byte*)str + StringCapacityOffset))
+        {
+            delete(*(void**)str);
+        }
+        *(uint*)((byte*)str + StringCapacityOffset) = SmallCapacity;
+        *(uint*)((byte*)str + StringLengthOffset) = 0u;
+        *(char*)str = '\0';
+        if ((flags & 1u) != 0u)
+        {
+            delete((void*)str);
+        }
+        return (void*)str;
+    }
+
+    internal static unsafe char* CharIteratorPointer(std.qf* iterator)
+    {
+        return *(char**)iterator;
+    }
+
+    internal static unsafe int IteratorDistance(std.ada* iterator, std.ada* _Right)
+    {
+        return (int)((*(byte**)iterator - *(byte**)_Right) / StringSize);
+    }
+
+    internal static unsafe char* CopyChars(char* _First, char* _Last, char* _Dest, std._Scalar_ptr_iterator_tag __unnamed003)
+    {
+        uint byteCount = (uint)((_Last - _First) * 2);
+        memmove(_Dest, _First, byteCount);
+        return (char*)((byte*)_Dest + byteCount);
+    }
+
+    internal static unsafe std.afz* PartitionByPivot(std.afz* result, char* _First, char* _Last)
+    {
+        char temp;
+        char* mid = _First + (_Last - _First) / 2;
+        MedianOfThree(_First, mid, _Last - 1);
+        char* pivotFirst = mid;
+        char* pivotLast = mid + 1;
+
+        while (_First < pivotFirst)
+        {
+            if (pivotFirst[-1] < *pivotFirst || *pivotFirst < pivotFirst[-1])
+            {
+                break;
+            }
+            pivotFirst--;
+        }
+        while (pivotLast < _Last)
+        {
+            if (*pivotLast < *pivotFirst || *pivotFirst < *pivotLast)
+            {
+                break;
+            }
+            pivotLast++;
+        }
+
+        char* greaterFirst = pivotLast;
+        char* greaterLast = pivotFirst;
+        while (true)
+        {
+            for (; greaterFirst < _Last; greaterFirst++)
+            {
+                if (*pivotFirst < *greaterFirst)
+                {
+                    continue;
+                }
+                if (*greaterFirst < *pivotFirst)
+                {
+                    break;
+                }
+                temp = *pivotLast;
+                *pivotLast = *greaterFirst;
+                *greaterFirst = temp;
+                pivotLast++;
+            }
+            for (; _First < greaterLast; greaterLast--)
+            {
+                if (greaterLast[-1] < *pivotFirst)
+                {
+                    continue;
+                }
+                if (*pivotFirst < greaterLast[-1])
+                {
+                    break;
+                }
+                pivotFirst--;
+                temp = *pivotFirst;
+                *pivotFirst = greaterLast[-1];
+                greaterLast[-1] = temp;
+            }
+
+            if (greaterLast == _First)
+            {
+                if (greaterFirst == _Last)
+                {
+                    break;
+                }
+                if (pivotLast != greaterFirst)
+                {
+                    temp = *pivotFirst;
+                    *pivotFirst = *pivotLast;
+                    *pivotLast = temp;
+                }
+                pivotLast++;
+                temp = *pivotFirst;
+                *pivotFirst = *greaterFirst;
+                *greaterFirst = temp;
+                pivotFirst++;
+                greaterFirst++;
+            }
+            else if (greaterFirst == _Last)
+            {
+                greaterLast--;
+                pivotFirst--;
+                if (greaterLast != pivotFirst)
+                {
+                    temp = *greaterLast;
+                    *greaterLast = *pivotFirst;
+                    *pivotFirst = temp;
+                }
+                pivotLast--;
+                temp = *pivotFirst;
+                *pivotFirst = *pivotLast;
+                *pivotLast = temp;
+            }
+            else
+            {
+                greaterLast--;
+                temp = *greaterFirst;
+                *greaterFirst = *greaterLast;
+                *greaterLast = temp;
+                greaterFirst++;
+            }
+        }
+
+        char** bounds = (char**)result;
+        bounds[0] = pivotFirst;
+        bounds[1] = pivotLast;
+        return result;
+    }
+
+    internal static unsafe void MakeHeap(char* _First, char* _Last)
+    {
+        if (1 < _Last - _First)
+        {
+            BuildHeap(_First, _Last, null, null);
+        }
+    }
+
+    internal static unsafe void SortHeap(char* _First, char* _Last)
+    {
+        gcn(_First, _Last);
+    }
+
+    internal static unsafe void InsertionSort(char* _First, char* _Last)
+    {
+        gco(_First, _Last, 0);
+    }
+
+    internal static unsafe int* DistanceType(FileName* iterator)
+    {
+        return null;
+    }
+
+    internal static unsafe void RotateCycles(FileName* _First, FileName* _Mid, FileName* _Last, int* __unnamed003, FileName* __unnamed004)
+    {
+        int shift = (int)(((byte*)_Mid - (byte*)_First) / StringSize);
+        int count = (int)(((byte*)_Last - (byte*)_First) / StringSize);
+        int factor = count;
+        int divisor = shift;
+        if (shift != 0)
+        {
+            int remainder;
+            do
+            {
+                remainder = factor % divisor;
+                factor = divisor;
+                divisor = remainder;
+            } while (remainder != 0);
+        }
+        if (factor < count && 0 < factor)
+        {
+            int shiftBytes = shift * StringSize;
+            FileName* start = (FileName*)((byte*)_First + factor * StringSize);
+            do
+            {
+                FileName* hole = start;
+                FileName* next;
+                if ((byte*)start + shiftBytes == (byte*)_Last)
+                {
+                    next = _First;
+                }
+                else
+                {
+                    next = (FileName*)((byte*)start + shiftBytes);
+                }
+                do
+                {
+                    gdp(hole, next);
+                    hole = next;
+                    int remaining = (int)(((byte*)_Last - (byte*)next) / StringSize);
+                    if (shift < remaining)
+                    {
+                        next = (FileName*)((byte*)next + shiftBytes);
+                    }
+                    else
+                    {
+                        next = (FileName*)((byte*)_First + (shift - remaining) * StringSize);
+                    }
+                } while (next != start);
+                factor--;
+                start = (FileName*)((byte*)start - StringSize);
+            } while (factor > 0);
+        }
+    }
+
+    internal static unsafe void AccumulateDistance(FileName* _First, FileName* _Last, int* _Off, std.random_access_iterator_tag __unnamed003)
+    {
+        *_Off = (int)(*_Off + ((byte*)_Last - (byte*)_First) / StringSize);
+    }
+
+    internal static unsafe void Advance(FileName** _Where, int _Off, std.random_access_iterator_tag __unnamed002)
+    {
+        *_Where = (FileName*)((byte*)*_Where + _Off * StringSize);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool BinarySearch(char* _First, char* _Last, char* _Val)
+    {
+        _First = gdr(_First, _Last, _Val, 0);
+        return _First != _Last && *_Val >= *_First;
+    }
+
+    internal static unsafe std.gj* StringValueType(std.gj* value)
+    {
+        return null;
+    }
+
+    internal static unsafe std.qf* ConstructCharIterator(std.qf* iterator, char* _Right)
+    {
+        *(char**)iterator = _Right;
+        return iterator;
+    }
+
+    internal static unsafe void MedianOfThree(char* _First, char* _Mid, char* _Last)
+    {
+        int count = (int)(_Last - _First);
+        char* low = _First;
+        char* high = _Last;
+        char temp;
+        if (40 < count)
+        {
+            int step = (count + 1) / 8;
+            low = _First + step;
+            high = _Last - step;
+            gdg(_First, low, _First + 2 * step);
+            gdg(_Mid - step, _Mid, _Mid + step);
+            gdg(_Last - 2 * step, high, _Last);
+        }
+        if (*_Mid < *low)
+        {
+            temp = *_Mid;
+            *_Mid = *low;
+            *low = temp;
+        }
+        if (*high < *_Mid)
+        {
+            temp = *high;
+            *high = *_Mid;
+            *_Mid = temp;
+        }
+        if (*_Mid < *low)
+        {
+            temp = *_Mid;
+            *_Mid = *low;
+            *low = temp;
+        }
+    }
+
+    internal static unsafe std.afz* MakePair(std.afz* pair, char** _Val1, char** _Val2)
+    {
+        char** values = (char**)pair;
+        values[0] = *_Val1;
+        values[1] = *_Val2;
+        return pair;
+    }
+
+    internal static unsafe void BuildHeap(char* _First, char* _Last, int* __unnamed002, char* __unnamed003)
+    {
+        int bottom = (int)(_Last - _First);
+        int start = bottom / 2;
+        while (0 < start)
+        {
+            start--;
+            char value = _First[start];
+            int hole = start;
+            int child = 2 * start + 2;
+            while (child < bottom)
+            {
+                if (_First[child] < _First[child - 1])
+                {
+                    child--;
+                }
+                _First[hole] = _First[child];
+                hole = child;
+                child = child * 2 + 2;
+            }
+            if (child == bottom)
+            {
+                _First[hole] = _First[bottom - 1];
+                hole = bottom - 1;
+            }
+            int parent = (hole - 1) / 2;
+            while (start < hole)
+            {
+                char parentValue = _First[parent];
+                if (parentValue >= value)
+                {
+                    break;
+                }
+                _First[hole] = parentValue;
+                hole = parent;
+                parent = (parent - 1) / 2;
+            }
+            _First[hole] = value;
+        }
+    }
+}
