@@ -308,7 +308,7 @@ internal partial class Module1
 
     internal static unsafe boost.detail.function.afx* GetVtable(boost.afw* function)
     {
-        return (boost.detail.function.afx*)(*(int*)function & -2);
+        return (boost.detail.function.afx*)(*(nint*)function & -2);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
