@@ -60,15 +60,15 @@ public unsafe class Module1Tests
     public void KeepsAListOfFileNames()
     {
         std.afl list = default, other = default, moved, assigned = default, handed = default;
-        foreach (string name in new[] { "readme.txt", "a", "src/model/File2.cs", "" })
+        foreach (string name in new[] { "readme.txt", "a", "src/model/Module1.FileNames.cs", "" })
         {
             Push(&list, name);
         }
-        Assert.Equal(new[] { "readme.txt", "a", "src/model/File2.cs", "" }, Names(&list));
+        Assert.Equal(new[] { "readme.txt", "a", "src/model/Module1.FileNames.cs", "" }, Names(&list));
         Assert.Equal(4u, Module1.Capacity(&list));
 
         Module1.PushBack(&list, At(&list, 2));
-        Assert.Equal(new[] { "readme.txt", "a", "src/model/File2.cs", "", "src/model/File2.cs" }, Names(&list));
+        Assert.Equal(new[] { "readme.txt", "a", "src/model/Module1.FileNames.cs", "", "src/model/Module1.FileNames.cs" }, Names(&list));
         Assert.Equal(6u, Module1.Capacity(&list));
         Assert.Equal(9u, Module1.GrowTo(&list, 6));
         Assert.Equal(20u, Module1.GrowTo(&list, 20));
@@ -82,7 +82,7 @@ public unsafe class Module1Tests
         Module1.MoveAssignVector(&assigned, &moved);
         Push(&handed, "replaced");
         Module1.AssignRvalue(&handed, &assigned);
-        Assert.Equal(new[] { "readme.txt", "a", "src/model/File2.cs", "", "src/model/File2.cs" }, Names(&handed));
+        Assert.Equal(new[] { "readme.txt", "a", "src/model/Module1.FileNames.cs", "", "src/model/Module1.FileNames.cs" }, Names(&handed));
         foreach (std.afl source in new[] { other, moved, assigned })
         {
             Assert.Equal(0u, Module1.Size(&source));
