@@ -4,15 +4,15 @@ using System;
 // and counts the separators of each, as a caller of the library would.
 internal static unsafe class Program
 {
-    private static string Text(std.gj* name)
+    private static string Text(std.wstring* name)
     {
         return new string(Module1.StringChars(name), 0, *(int*)((byte*)name + 16));
     }
 
-    private static void Print(std.afl* list)
+    private static void Print(std.wstring_vector* list)
     {
         Console.WriteLine($"size {Module1.Size(list)}, capacity {Module1.Capacity(list)}");
-        for (std.gj* name = *(std.gj**)list; Module1.IsInside(list, name); name = (std.gj*)((byte*)name + 28))
+        for (std.wstring* name = *(std.wstring**)list; Module1.IsInside(list, name); name = (std.wstring*)((byte*)name + 28))
         {
             Console.WriteLine($"  {Text(name)}");
         }
@@ -20,13 +20,13 @@ internal static unsafe class Program
 
     private static void Main(string[] args)
     {
-        std.afl list = default;
+        std.wstring_vector list = default;
         foreach (string arg in args)
         {
             fixed (char* chars = arg)
             {
                 // A string that points at the pinned chars; PushBack copies them.
-                std.gj name = default;
+                std.wstring name = default;
                 *(char**)&name = chars;
                 *(uint*)((byte*)&name + 16) = (uint)arg.Length;
                 *(uint*)((byte*)&name + 20) = Math.Max((uint)arg.Length, 8u);
@@ -40,7 +40,7 @@ internal static unsafe class Program
         Console.WriteLine("rotated by one:");
         Print(&list);
 
-        boost.algorithm.detail.afp separators;
+        boost.algorithm.detail.character_set separators;
         fixed (char* chars = "\\/.")
         {
             Module1.CopyChars(chars, chars + 3, (char*)&separators);
@@ -48,7 +48,7 @@ internal static unsafe class Program
         *(uint*)((byte*)&separators + 16) = 3;
         char* set = (char*)&separators;
         Module1.Sort(set, set + 3);
-        for (std.gj* name = *(std.gj**)&list; Module1.IsInside(&list, name); name = (std.gj*)((byte*)name + 28))
+        for (std.wstring* name = *(std.wstring**)&list; Module1.IsInside(&list, name); name = (std.wstring*)((byte*)name + 28))
         {
             int count = 0;
             for (char* c = Module1.StringChars(name); *c != '\0'; c++)

@@ -6,11 +6,11 @@ public unsafe class Module1Tests
     private const int StringSize = 28;
 
     // Builds a name the way a caller would: a string that points at pinned chars, copied by the library.
-    private static void Make(std.gj* str, string text)
+    private static void Make(std.wstring* str, string text)
     {
         fixed (char* chars = text)
         {
-            std.gj source = default;
+            std.wstring source = default;
             *(char**)&source = chars;
             *(uint*)((byte*)&source + 16) = (uint)text.Length;
             *(uint*)((byte*)&source + 20) = Math.Max((uint)text.Length, 8u);
@@ -20,7 +20,7 @@ public unsafe class Module1Tests
 
     private static string Text(void* str)
     {
-        return new string(Module1.StringChars((std.gj*)str), 0, *(int*)((byte*)str + 16));
+        return new string(Module1.StringChars((std.wstring*)str), 0, *(int*)((byte*)str + 16));
     }
 
     private static uint CapacityOf(void* str)
@@ -28,24 +28,24 @@ public unsafe class Module1Tests
         return *(uint*)((byte*)str + 20);
     }
 
-    private static std.gj* At(std.afl* list, int index)
+    private static std.wstring* At(std.wstring_vector* list, int index)
     {
-        return (std.gj*)(*(byte**)list + index * StringSize);
+        return (std.wstring*)(*(byte**)list + index * StringSize);
     }
 
-    private static void Push(std.afl* list, string text)
+    private static void Push(std.wstring_vector* list, string text)
     {
-        std.gj temp;
+        std.wstring temp;
         Make(&temp, text);
         Module1.PushBack(list, &temp);
         Module1.DestroyString(&temp);
     }
 
-    private static string[] Names(std.afl* list)
+    private static string[] Names(std.wstring_vector* list)
     {
         var names = new string[Module1.Size(list)];
-        std.afi iterator;
-        *(std.gj**)&iterator = At(list, 0);
+        std.wstring_vector_iterator iterator;
+        *(std.wstring**)&iterator = At(list, 0);
         for (int i = 0; i < names.Length; i++)
         {
             Assert.True(Module1.IsInside(list, Module1.IteratorTarget(&iterator)));
@@ -59,7 +59,7 @@ public unsafe class Module1Tests
     [Fact]
     public void KeepsAListOfFileNames()
     {
-        std.afl list = default, other = default, moved, assigned = default, handed = default;
+        std.wstring_vector list = default, other = default, moved, assigned = default, handed = default;
         foreach (string name in new[] { "readme.txt", "a", "src/model/Module1.FileNames.cs", "" })
         {
             Push(&list, name);
@@ -83,7 +83,7 @@ public unsafe class Module1Tests
         Push(&handed, "replaced");
         Module1.AssignRvalue(&handed, &assigned);
         Assert.Equal(new[] { "readme.txt", "a", "src/model/Module1.FileNames.cs", "", "src/model/Module1.FileNames.cs" }, Names(&handed));
-        foreach (std.afl source in new[] { other, moved, assigned })
+        foreach (std.wstring_vector source in new[] { other, moved, assigned })
         {
             Assert.Equal(0u, Module1.Size(&source));
             Assert.Equal(0u, Module1.Capacity(&source));
@@ -95,7 +95,7 @@ public unsafe class Module1Tests
     [Fact]
     public void MakesAndDropsFileNameStrings()
     {
-        std.gj* names = stackalloc std.gj[8];
+        std.wstring* names = stackalloc std.wstring[8];
         Make(&names[0], "short");
         Make(&names[1], "a-longer-file-name.txt");
         Assert.True(Module1.StringChars(&names[0]) == (char*)&names[0]);
@@ -108,8 +108,8 @@ public unsafe class Module1Tests
         Module1.DestroyString(&names[1]);
         Assert.Equal(new[] { "a-longer-file-name.txt", "short", "short", "short", "a-longer-file-name.txt" },
             new[] { Text(&copies[0]), Text(&copies[1]), Text(&copies[2]), Text(&copies[3]), Text(&copies[4]) });
-        Assert.Equal('\0', Module1.StringChars((std.gj*)&copies[0])[22]);
-        Assert.Equal('\0', Module1.StringChars((std.gj*)&copies[1])[5]);
+        Assert.Equal('\0', Module1.StringChars((std.wstring*)&copies[0])[22]);
+        Assert.Equal('\0', Module1.StringChars((std.wstring*)&copies[1])[5]);
 
         Make(&names[0], "x");
         Module1.CopyConstructRange(&names[0], &names[1], &names[2]);
@@ -132,7 +132,7 @@ public unsafe class Module1Tests
             Assert.Equal(7u, CapacityOf(&names[i]));
         }
 
-        std.gj* stored = Module1.Allocate(null, 1);
+        std.wstring* stored = Module1.Allocate(null, 1);
         Make(stored, "a-longer-file-name.txt");
         Assert.True(Module1.DestroyAndFree(stored, 1) == stored);
     }
@@ -140,7 +140,7 @@ public unsafe class Module1Tests
     [Fact]
     public void NamesMoveToTheHeapPastSevenCharsAndPushReadsItsOwnElement()
     {
-        std.gj seven, eight;
+        std.wstring seven, eight;
         Make(&seven, "1234567");
         Make(&eight, "12345678");
         Assert.Equal(7u, CapacityOf(&seven));
@@ -155,7 +155,7 @@ public unsafe class Module1Tests
         Module1.DestroyString(&seven);
         Module1.DestroyString(&eight);
 
-        std.afl list = default;
+        std.wstring_vector list = default;
         Push(&list, "first-long-name");
         Push(&list, "b");
         Push(&list, "c");
@@ -167,7 +167,7 @@ public unsafe class Module1Tests
         Module1.fwe(&list);
     }
 
-    private static FileName* Run(std.gj* names, params string[] texts)
+    private static FileName* Run(std.wstring* names, params string[] texts)
     {
         for (int i = 0; i < texts.Length; i++)
         {
@@ -189,7 +189,7 @@ public unsafe class Module1Tests
     [Fact]
     public void ComparesRunsOfNames()
     {
-        std.gj* names = stackalloc std.gj[10];
+        std.wstring* names = stackalloc std.wstring[10];
         FileName* run = Run(names, "alpha", "beta-is-long-name");
         FileName* same = Run(names + 2, "alpha", "beta-is-long-name");
         FileName* later = Run(names + 4, "alpha", "beta-is-long-namf");
@@ -211,7 +211,7 @@ public unsafe class Module1Tests
     [Fact]
     public void RotatesRunsOfNames()
     {
-        std.gj* names = stackalloc std.gj[11];
+        std.wstring* names = stackalloc std.wstring[11];
         FileName* run = Run(names, "a", "b", "c-long-name-here", "d", "e");
         FileName* result = Module1.Rotate(run, run + 2, run + 5);
         Assert.Equal(new[] { "c-long-name-here", "d", "e", "a", "b" }, Texts(run, 5));
@@ -276,7 +276,7 @@ public unsafe class Module1Tests
             Assert.Equal("aabcd", new string(copy, 0, 5));
         }
 
-        boost.algorithm.detail.afp inline, heapSet;
+        boost.algorithm.detail.character_set inline, heapSet;
         Module1.CopyChars(set, set + 8, (char*)&inline);
         *(uint*)((byte*)&inline + 16) = 8;
         Module1.ReleaseCharacterSet(&inline);
@@ -336,18 +336,18 @@ public unsafe class Module1Tests
     {
         clones = destroys = 0;
         nint* vtable = ManagedVtable();
-        boost.algorithm.afr source = default;
+        boost.algorithm.split_iterator source = default;
         *(nint**)&source = vtable;
         *(long*)((byte*)&source + 8) = 42;
 
-        boost.aft made = default, assigned = default;
-        boost.afs madeWithFunctor = default;
+        boost.split_iterator_adaptor made = default, assigned = default;
+        boost.transform_iterator madeWithFunctor = default;
         Module1.ConstructIterator(&made, &source);
         Module1.ConstructIterator(&madeWithFunctor, &source, default);
         Assert.Equal(2, clones);
         Module1.AssignIterator(&assigned, &made);
         Module1.AssignIterator(&assigned, &assigned);
-        Module1.AssignIterator(&madeWithFunctor, (boost.afs*)&made);
+        Module1.AssignIterator(&madeWithFunctor, (boost.transform_iterator*)&made);
         Assert.Equal(4, clones);
         Assert.Equal(1, destroys);
         Assert.Equal(42, *(long*)((byte*)&assigned + 8));
@@ -359,10 +359,10 @@ public unsafe class Module1Tests
         Assert.Equal(4, destroys);
         Assert.True(*(void**)&made == null);
 
-        boost.afw wide = default;
+        boost.finder_function wide = default;
         *(ulong*)&wide = 0x1234_5678_9ABC_DEF1;
         Assert.Equal(0x1234_5678_9ABC_DEF0ul, (ulong)Module1.GetVtable(&wide));
-        boost.afq range;
+        boost.iterator_range range;
         *(long*)&range = -1;
         Module1.InitializeIteratorRange(&range);
         Assert.Equal(0L, *(long*)&range);
@@ -374,7 +374,7 @@ public unsafe class Module1Tests
     {
         clones = destroys = 0;
         nint* vtable = ManagedVtable();
-        boost.afw empty, copy, function;
+        boost.finder_function empty, copy, function;
         Module1.InitializeFunction(&empty);
         *(long*)&copy = 7;
         Module1.CopyFunction(&copy, &empty);
@@ -387,7 +387,7 @@ public unsafe class Module1Tests
         Assert.Equal(99, *(long*)((byte*)&copy + 16));
         Assert.Equal(0, clones);
 
-        boost.algorithm.detail.afv detailed, detailedCopy;
+        boost.algorithm.detail.finder_function detailed, detailedCopy;
         Module1.InitializeFunction(&detailed);
         *(nint**)&detailed = vtable;
         *(long*)((byte*)&detailed + 24) = 5;

@@ -14,15 +14,15 @@ internal partial class Module1
     private const int VectorEnd = 2;
     private const int VectorAllocatorOffset = 12;
 
-    internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.adu* _Al)
+    internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         fxt(_First, _Count, _Pval, _Al, 0, tag);
     }
 
-    internal static unsafe void DestroyRange(std.gj* _First, std.gj* _Last, std.afm* _Al)
+    internal static unsafe void DestroyRange(std.wstring* _First, std.wstring* _Last, std.wstring_allocator* _Al)
     {
-        std.gj* next = _First;
+        std.wstring* next = _First;
         if (_First != _Last)
         {
             do
@@ -34,12 +34,12 @@ internal partial class Module1
                 *(uint*)((byte*)next + StringCapacityOffset) = SmallCapacity;
                 *(uint*)((byte*)next + StringLengthOffset) = 0u;
                 *(char*)next = '\0';
-                next = (std.gj*)((byte*)next + StringSize);
+                next = (std.wstring*)((byte*)next + StringSize);
             } while (next != _Last);
         }
     }
 
-    internal static unsafe void ReleaseCharacterSet(boost.algorithm.detail.afp* characterSet)
+    internal static unsafe void ReleaseCharacterSet(boost.algorithm.detail.character_set* characterSet)
     {
         if (*(uint*)((byte*)characterSet + 16) > 8u)
         {
@@ -51,7 +51,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void ConstructFileName(std.adu* allocator, FileName* _Ptr, FileName* _Val)
+    internal static unsafe void ConstructFileName(std.file_name_allocator* allocator, FileName* _Ptr, FileName* _Val)
     {
         if (_Ptr == null)
         {
@@ -63,7 +63,7 @@ internal partial class Module1
             *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
             *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
             *(char*)_Ptr = '\0';
-            dpq((std.gj*)_Ptr, (std.gj*)_Val, 0u, uint.MaxValue);
+            dpq((std.wstring*)_Ptr, (std.wstring*)_Val, 0u, uint.MaxValue);
             constructed = true;
         }
         finally
@@ -75,12 +75,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* tag, std.ada* iterator)
+    internal static unsafe std.random_access_iterator_tag* IteratorCategory(std.random_access_iterator_tag* tag, std.file_name_iterator* iterator)
     {
         return tag;
     }
 
-    internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.adu* _Al)
+    internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return fzx(_First, _Last, _Dest, _Al, 0, tag);
@@ -91,12 +91,12 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(std.gj* source, std.gj* destination)
+    internal static unsafe std._Nonscalar_ptr_iterator_tag PointerCategory(std.wstring* source, std.wstring* destination)
     {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal static unsafe void DestroyRange(std.gj* _First, std.gj* _Last, std.afm* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe void DestroyRange(std.wstring* _First, std.wstring* _Last, std.wstring_allocator* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
     {
         if (_First != _Last)
         {
@@ -109,57 +109,57 @@ internal partial class Module1
                 *(uint*)((byte*)_First + StringCapacityOffset) = SmallCapacity;
                 *(uint*)((byte*)_First + StringLengthOffset) = 0u;
                 *(char*)_First = '\0';
-                _First = (std.gj*)((byte*)_First + StringSize);
+                _First = (std.wstring*)((byte*)_First + StringSize);
             } while (_First != _Last);
         }
     }
 
-    internal static unsafe void DestroyIterator(boost.afs* iterator)
+    internal static unsafe void DestroyIterator(boost.transform_iterator* iterator)
     {
-        fxv((boost.algorithm.afr*)iterator);
+        fxv((boost.algorithm.split_iterator*)iterator);
     }
 
     [SpecialName]
-    internal static unsafe boost.afs* AssignIterator(boost.afs* iterator, boost.afs* other)
+    internal static unsafe boost.transform_iterator* AssignIterator(boost.transform_iterator* iterator, boost.transform_iterator* other)
     {
-        fyb((boost.algorithm.afr*)iterator, (boost.algorithm.afr*)other);
+        fyb((boost.algorithm.split_iterator*)iterator, (boost.algorithm.split_iterator*)other);
         return iterator;
     }
 
-    internal static unsafe void DestroyIterator(boost.aft* iterator)
+    internal static unsafe void DestroyIterator(boost.split_iterator_adaptor* iterator)
     {
-        fxv((boost.algorithm.afr*)iterator);
+        fxv((boost.algorithm.split_iterator*)iterator);
     }
 
     [SpecialName]
-    internal static unsafe boost.aft* AssignIterator(boost.aft* iterator, boost.aft* other)
+    internal static unsafe boost.split_iterator_adaptor* AssignIterator(boost.split_iterator_adaptor* iterator, boost.split_iterator_adaptor* other)
     {
-        fyb((boost.algorithm.afr*)iterator, (boost.algorithm.afr*)other);
+        fyb((boost.algorithm.split_iterator*)iterator, (boost.algorithm.split_iterator*)other);
         return iterator;
     }
 
-    internal static unsafe void SwapVectors(std.afl* vector, std.afl* _Right)
+    internal static unsafe void SwapVectors(std.wstring_vector* vector, std.wstring_vector* _Right)
     {
         if (vector != _Right)
         {
             gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
-            std.gj** left = (std.gj**)vector;
-            std.gj** right = (std.gj**)_Right;
-            std.gj* first = left[VectorFirst];
+            std.wstring** left = (std.wstring**)vector;
+            std.wstring** right = (std.wstring**)_Right;
+            std.wstring* first = left[VectorFirst];
             left[VectorFirst] = right[VectorFirst];
             right[VectorFirst] = first;
-            std.gj* last = left[VectorLast];
+            std.wstring* last = left[VectorLast];
             left[VectorLast] = right[VectorLast];
             right[VectorLast] = last;
-            std.gj* end = left[VectorEnd];
+            std.wstring* end = left[VectorEnd];
             left[VectorEnd] = right[VectorEnd];
             right[VectorEnd] = end;
         }
     }
 
-    internal static unsafe std.afl* MoveConstructVector(std.afl* vector, std.afl* _Right)
+    internal static unsafe std.wstring_vector* MoveConstructVector(std.wstring_vector* vector, std.wstring_vector* _Right)
     {
-        std.gj** left = (std.gj**)vector;
+        std.wstring** left = (std.wstring**)vector;
         left[VectorFirst] = null;
         left[VectorLast] = null;
         left[VectorEnd] = null;
@@ -167,7 +167,7 @@ internal partial class Module1
         {
             fwe(vector);
             gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
-            std.gj** right = (std.gj**)_Right;
+            std.wstring** right = (std.wstring**)_Right;
             left[VectorFirst] = right[VectorFirst];
             left[VectorLast] = right[VectorLast];
             left[VectorEnd] = right[VectorEnd];
@@ -178,14 +178,14 @@ internal partial class Module1
         return vector;
     }
 
-    internal static unsafe std.afl* MoveAssignVector(std.afl* vector, std.afl* _Right)
+    internal static unsafe std.wstring_vector* MoveAssignVector(std.wstring_vector* vector, std.wstring_vector* _Right)
     {
         if (vector != _Right)
         {
             fwe(vector);
             gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
-            std.gj** left = (std.gj**)vector;
-            std.gj** right = (std.gj**)_Right;
+            std.wstring** left = (std.wstring**)vector;
+            std.wstring** right = (std.wstring**)_Right;
             left[VectorFirst] = right[VectorFirst];
             left[VectorLast] = right[VectorLast];
             left[VectorEnd] = right[VectorEnd];
@@ -196,7 +196,7 @@ internal partial class Module1
         return vector;
     }
 
-    internal static unsafe boost.afq* InitializeIteratorRange(boost.afq* range)
+    internal static unsafe boost.iterator_range* InitializeIteratorRange(boost.iterator_range* range)
     {
         int* words = (int*)range;
         words[0] = 0;
@@ -204,28 +204,28 @@ internal partial class Module1
         return range;
     }
 
-    internal static unsafe boost.algorithm.detail.afv* InitializeFunction(boost.algorithm.detail.afv* function)
+    internal static unsafe boost.algorithm.detail.finder_function* InitializeFunction(boost.algorithm.detail.finder_function* function)
     {
         *(void**)function = null;
         return function;
     }
 
     [SpecialName]
-    internal static unsafe boost.algorithm.detail.afv* CopyFunction(boost.algorithm.detail.afv* function, boost.algorithm.detail.afv* Other)
+    internal static unsafe boost.algorithm.detail.finder_function* CopyFunction(boost.algorithm.detail.finder_function* function, boost.algorithm.detail.finder_function* Other)
     {
         *(void**)function = null;
-        fyt((boost.afw*)function, (boost.afw*)Other);
+        fyt((boost.finder_function*)function, (boost.finder_function*)Other);
         return function;
     }
 
-    internal static unsafe void AssignRvalue(std.afl* vector, std.afl* _Right)
+    internal static unsafe void AssignRvalue(std.wstring_vector* vector, std.wstring_vector* _Right)
     {
         if (vector != _Right)
         {
             fwe(vector);
             gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
-            std.gj** left = (std.gj**)vector;
-            std.gj** right = (std.gj**)_Right;
+            std.wstring** left = (std.wstring**)vector;
+            std.wstring** right = (std.wstring**)_Right;
             left[VectorFirst] = right[VectorFirst];
             left[VectorLast] = right[VectorLast];
             left[VectorEnd] = right[VectorEnd];
@@ -235,25 +235,25 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe boost.afw* InitializeFunction(boost.afw* function)
+    internal static unsafe boost.finder_function* InitializeFunction(boost.finder_function* function)
     {
         *(void**)function = null;
         return function;
     }
 
     [SpecialName]
-    internal static unsafe boost.afw* CopyFunction(boost.afw* function, boost.afw* f)
+    internal static unsafe boost.finder_function* CopyFunction(boost.finder_function* function, boost.finder_function* f)
     {
         *(void**)function = null;
         fyt(function, f);
         return function;
     }
 
-    internal static unsafe void PushBack(std.afl* vector, std.gj* _Val)
+    internal static unsafe void PushBack(std.wstring_vector* vector, std.wstring* _Val)
     {
-        std.gj** fields = (std.gj**)vector;
-        std.gj* last = fields[VectorLast];
-        std.gj* source = _Val;
+        std.wstring** fields = (std.wstring**)vector;
+        std.wstring* last = fields[VectorLast];
+        std.wstring* source = _Val;
         if (_Val < last && fields[VectorFirst] <= _Val)
         {
             long index = ((byte*)_Val - (byte*)fields[VectorFirst]) / StringSize;
@@ -261,13 +261,13 @@ internal partial class Module1
             {
                 fyx(vector, 1u);
             }
-            source = (std.gj*)((byte*)fields[VectorFirst] + index * StringSize);
+            source = (std.wstring*)((byte*)fields[VectorFirst] + index * StringSize);
         }
         else if (last == fields[VectorEnd])
         {
             fyx(vector, 1u);
         }
-        std.gj* element = fields[VectorLast];
+        std.wstring* element = fields[VectorLast];
         bool constructed = false;
         try
         {
@@ -287,61 +287,61 @@ internal partial class Module1
                 delete((void*)element, (void*)element);
             }
         }
-        fields[VectorLast] = (std.gj*)((byte*)fields[VectorLast] + StringSize);
+        fields[VectorLast] = (std.wstring*)((byte*)fields[VectorLast] + StringSize);
     }
 
-    internal static unsafe std.afm* GetAllocator(std.afl* vector, std.afm* allocator)
+    internal static unsafe std.wstring_allocator* GetAllocator(std.wstring_vector* vector, std.wstring_allocator* allocator)
     {
         return allocator;
     }
 
-    internal static unsafe std.gj* IteratorTarget(std.afi* iterator)
+    internal static unsafe std.wstring* IteratorTarget(std.wstring_vector_iterator* iterator)
     {
-        return *(std.gj**)iterator;
+        return *(std.wstring**)iterator;
     }
 
-    internal static unsafe std.afi* IteratorIncrement(std.afi* iterator)
+    internal static unsafe std.wstring_vector_iterator* IteratorIncrement(std.wstring_vector_iterator* iterator)
     {
-        *(std.gj**)iterator = (std.gj*)((byte*)*(std.gj**)iterator + StringSize);
+        *(std.wstring**)iterator = (std.wstring*)((byte*)*(std.wstring**)iterator + StringSize);
         return iterator;
     }
 
-    internal static unsafe boost.detail.function.afx* GetVtable(boost.afw* function)
+    internal static unsafe boost.detail.function.vtable* GetVtable(boost.finder_function* function)
     {
-        return (boost.detail.function.afx*)(*(nint*)function & -2);
+        return (boost.detail.function.vtable*)(*(nint*)function & -2);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsInside(std.afl* vector, std.gj* _Ptr)
+    internal static unsafe bool IsInside(std.wstring_vector* vector, std.wstring* _Ptr)
     {
-        std.gj** fields = (std.gj**)vector;
+        std.wstring** fields = (std.wstring**)vector;
         return _Ptr < fields[VectorLast] && fields[VectorFirst] <= _Ptr;
     }
 
-    internal static unsafe void OrphanRange(std.afl* vector, std.gj* first, std.gj* last)
+    internal static unsafe void OrphanRange(std.wstring_vector* vector, std.wstring* first, std.wstring* last)
     {
     }
 
-    internal static unsafe uint Capacity(std.afl* vector)
+    internal static unsafe uint Capacity(std.wstring_vector* vector)
     {
-        std.gj** fields = (std.gj**)vector;
+        std.wstring** fields = (std.wstring**)vector;
         return (uint)(((byte*)fields[VectorEnd] - (byte*)fields[VectorFirst]) / StringSize);
     }
 
-    internal static unsafe uint Size(std.afl* vector)
+    internal static unsafe uint Size(std.wstring_vector* vector)
     {
-        std.gj** fields = (std.gj**)vector;
+        std.wstring** fields = (std.wstring**)vector;
         return (uint)(((byte*)fields[VectorLast] - (byte*)fields[VectorFirst]) / StringSize);
     }
 
-    internal static unsafe uint MaxSize(std.afl* vector)
+    internal static unsafe uint MaxSize(std.wstring_vector* vector)
     {
         return MaxElementCount;
     }
 
-    internal static unsafe uint GrowTo(std.afl* vector, uint _Count)
+    internal static unsafe uint GrowTo(std.wstring_vector* vector, uint _Count)
     {
-        std.gj** fields = (std.gj**)vector;
+        std.wstring** fields = (std.wstring**)vector;
         uint capacity = (uint)(((byte*)fields[VectorEnd] - (byte*)fields[VectorFirst]) / StringSize);
         uint half = capacity >> 1;
         uint newCapacity;
@@ -360,17 +360,17 @@ internal partial class Module1
         return newCapacity;
     }
 
-    internal static unsafe std.gj* Allocate(std.afm* allocator, uint _Count)
+    internal static unsafe std.wstring* Allocate(std.wstring_allocator* allocator, uint _Count)
     {
         return gaj(_Count, 0);
     }
 
-    internal static unsafe uint MaxSize(std.afm* allocator)
+    internal static unsafe uint MaxSize(std.wstring_allocator* allocator)
     {
         return MaxElementCount;
     }
 
-    internal static unsafe int ReleaseString(std.gj* str)
+    internal static unsafe int ReleaseString(std.wstring* str)
     {
         uint* capacity = (uint*)((byte*)str + StringCapacityOffset);
         if (SmallBufferSize <= *capacity)
@@ -437,7 +437,7 @@ internal partial class Module1
         return _First2 != _Last2;
     }
 
-    internal static unsafe void Destroy(std.afm* _Alval, std.gj* _Pdest)
+    internal static unsafe void Destroy(std.wstring_allocator* _Alval, std.wstring* _Pdest)
     {
         if (SmallBufferSize <= *(uint*)((byte*)_Pdest + StringCapacityOffset))
         {
@@ -449,40 +449,40 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AllocatorsEqual(std.afm* left, std.afm* right)
+    internal static unsafe bool AllocatorsEqual(std.wstring_allocator* left, std.wstring_allocator* right)
     {
         return true;
     }
 
-    internal static unsafe void SwapPointers(std.gj** _Left, std.gj** _Right)
+    internal static unsafe void SwapPointers(std.wstring** _Left, std.wstring** _Right)
     {
-        std.gj* temp = *_Left;
+        std.wstring* temp = *_Left;
         *_Left = *_Right;
         *_Right = temp;
     }
 
-    internal static unsafe std.afl* MoveVector(std.afl* _Arg)
+    internal static unsafe std.wstring_vector* MoveVector(std.wstring_vector* _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe std.afl* ForwardVector(std.afl* _Arg)
+    internal static unsafe std.wstring_vector* ForwardVector(std.wstring_vector* _Arg)
     {
         return _Arg;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AllocatorsDiffer(std.afm* _Left, std.afm* _Right)
+    internal static unsafe bool AllocatorsDiffer(std.wstring_allocator* _Left, std.wstring_allocator* _Right)
     {
         return false;
     }
 
-    internal static unsafe std.gj* ForwardString(std.gj* _Val)
+    internal static unsafe std.wstring* ForwardString(std.wstring* _Val)
     {
         return _Val;
     }
 
-    internal static unsafe void ConstructString(std.afm* _Alval, std.gj* _Pdest, std.gj* _Src)
+    internal static unsafe void ConstructString(std.wstring_allocator* _Alval, std.wstring* _Pdest, std.wstring* _Src)
     {
         if (_Pdest == null)
         {
@@ -506,29 +506,29 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.gj* CopyConstructRange(std.gj* _First, std.gj* _Last, std.gj* _Dest)
+    internal static unsafe std.wstring* CopyConstructRange(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest)
     {
-        std.gj* next = _First;
-        std.gj* destNext = _Dest;
+        std.wstring* next = _First;
+        std.wstring* destNext = _Dest;
         if (_First != _Last)
         {
             do
             {
                 gmg(destNext, next);
-                destNext = (std.gj*)((byte*)destNext + StringSize);
-                next = (std.gj*)((byte*)next + StringSize);
+                destNext = (std.wstring*)((byte*)destNext + StringSize);
+                next = (std.wstring*)((byte*)next + StringSize);
             } while (next != _Last);
         }
         return destNext;
     }
 
-    internal static unsafe std.gj* UninitializedMove(std.afl* vector, std.gj* _First, std.gj* _Last, std.gj* _Ptr)
+    internal static unsafe std.wstring* UninitializedMove(std.wstring_vector* vector, std.wstring* _First, std.wstring* _Last, std.wstring* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return gcg(_First, _Last, _Ptr, (std.afm*)((byte*)vector + VectorAllocatorOffset), 0, tag);
+        return gcg(_First, _Last, _Ptr, (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), 0, tag);
     }
 
-    internal static unsafe void ConstructElement(std.afm* allocator, std.gj* _Ptr, std.gj* _Val)
+    internal static unsafe void ConstructElement(std.wstring_allocator* allocator, std.wstring* _Ptr, std.wstring* _Val)
     {
         if (_Ptr == null)
         {
@@ -552,7 +552,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyElement(std.afm* allocator, std.gj* _Ptr)
+    internal static unsafe void DestroyElement(std.wstring_allocator* allocator, std.wstring* _Ptr)
     {
         if (SmallBufferSize <= *(uint*)((byte*)_Ptr + StringCapacityOffset))
         {
@@ -563,20 +563,20 @@ internal partial class Module1
         *(char*)_Ptr = '\0';
     }
 
-    internal static unsafe FileName* IteratorBase(std.ada* iterator)
+    internal static unsafe FileName* IteratorBase(std.file_name_iterator* iterator)
     {
         return *(FileName**)iterator;
     }
 
-    internal static unsafe boost.afs* ConstructIterator(boost.afs* iterator, boost.algorithm.afr* x, boost.algorithm.detail.afg f)
+    internal static unsafe boost.transform_iterator* ConstructIterator(boost.transform_iterator* iterator, boost.algorithm.split_iterator* x, boost.algorithm.detail.transform_functor f)
     {
-        fyb((boost.algorithm.afr*)iterator, x);
+        fyb((boost.algorithm.split_iterator*)iterator, x);
         return iterator;
     }
 
-    internal static unsafe boost.aft* ConstructIterator(boost.aft* iterator, boost.algorithm.afr* iter)
+    internal static unsafe boost.split_iterator_adaptor* ConstructIterator(boost.split_iterator_adaptor* iterator, boost.algorithm.split_iterator* iter)
     {
-        fyb((boost.algorithm.afr*)iterator, iter);
+        fyb((boost.algorithm.split_iterator*)iterator, iter);
         return iterator;
     }
 
@@ -593,7 +593,7 @@ internal partial class Module1
         return _Dest;
     }
 
-    internal static unsafe boost.detail.afy* TraversalCategory(boost.detail.afy* category, boost.afs* iterator)
+    internal static unsafe boost.detail.traversal_category* TraversalCategory(boost.detail.traversal_category* category, boost.transform_iterator* iterator)
     {
         return category;
     }
@@ -623,32 +623,32 @@ internal partial class Module1
         *_Where = (FileName*)((byte*)*_Where + _Off * StringSize);
     }
 
-    internal static unsafe std.gj** ForwardPointer(std.gj** _Arg)
+    internal static unsafe std.wstring** ForwardPointer(std.wstring** _Arg)
     {
         return _Arg;
     }
 
-    internal static unsafe std.gj* CopyConstructRange(std.gj* _First, std.gj* _Last, std.gj* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe std.wstring* CopyConstructRange(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
     {
         if (_First != _Last)
         {
             do
             {
                 gmg(_Dest, _First);
-                _Dest = (std.gj*)((byte*)_Dest + StringSize);
-                _First = (std.gj*)((byte*)_First + StringSize);
+                _Dest = (std.wstring*)((byte*)_Dest + StringSize);
+                _First = (std.wstring*)((byte*)_First + StringSize);
             } while (_First != _Last);
         }
         return _Dest;
     }
 
-    internal static unsafe std.gj* UninitializedCopy(std.gj* _First, std.gj* _Last, std.gj* _Dest, std.afm* _Al)
+    internal static unsafe std.wstring* UninitializedCopy(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return gcg(_First, _Last, _Dest, _Al, 0, tag);
     }
 
-    internal static unsafe void DestroyString(std.gj* _Ptr)
+    internal static unsafe void DestroyString(std.wstring* _Ptr)
     {
         if (SmallBufferSize <= *(uint*)((byte*)_Ptr + StringCapacityOffset))
         {
@@ -659,7 +659,7 @@ internal partial class Module1
         *(char*)_Ptr = '\0';
     }
 
-    internal static unsafe void* DestroyAndFree(std.gj* str, uint flags)
+    internal static unsafe void* DestroyAndFree(std.wstring* str, uint flags)
     {
         if (SmallBufferSize <= *(uint*)((byte*)str + StringCapacityOffset))
         {
@@ -675,12 +675,12 @@ internal partial class Module1
         return (void*)str;
     }
 
-    internal static unsafe char* CharIteratorPointer(std.qf* iterator)
+    internal static unsafe char* CharIteratorPointer(std.char_iterator* iterator)
     {
         return *(char**)iterator;
     }
 
-    internal static unsafe int IteratorDistance(std.ada* iterator, std.ada* _Right)
+    internal static unsafe int IteratorDistance(std.file_name_iterator* iterator, std.file_name_iterator* _Right)
     {
         return (int)((*(byte**)iterator - *(byte**)_Right) / StringSize);
     }
@@ -692,7 +692,7 @@ internal partial class Module1
         return (char*)((byte*)_Dest + byteCount);
     }
 
-    internal static unsafe std.afz* PartitionByPivot(std.afz* result, char* _First, char* _Last)
+    internal static unsafe std.char_pointer_pair* PartitionByPivot(std.char_pointer_pair* result, char* _First, char* _Last)
     {
         char temp;
         char* mid = _First + (_Last - _First) / 2;
@@ -894,12 +894,12 @@ internal partial class Module1
         return _First != _Last && *_Val >= *_First;
     }
 
-    internal static unsafe std.gj* StringValueType(std.gj* value)
+    internal static unsafe std.wstring* StringValueType(std.wstring* value)
     {
         return null;
     }
 
-    internal static unsafe std.qf* ConstructCharIterator(std.qf* iterator, char* _Right)
+    internal static unsafe std.char_iterator* ConstructCharIterator(std.char_iterator* iterator, char* _Right)
     {
         *(char**)iterator = _Right;
         return iterator;
@@ -940,7 +940,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.afz* MakePair(std.afz* pair, char** _Val1, char** _Val2)
+    internal static unsafe std.char_pointer_pair* MakePair(std.char_pointer_pair* pair, char** _Val1, char** _Val2)
     {
         char** values = (char**)pair;
         values[0] = *_Val1;

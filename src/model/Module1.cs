@@ -22,12 +22,12 @@ internal partial class Module1
         NativeMemory.Copy(_Src, _Dest, _Count);
     }
 
-    internal static unsafe std.gj* gaj(uint _Count, int __unnamed001)
+    internal static unsafe std.wstring* gaj(uint _Count, int __unnamed001)
     {
-        return (std.gj*)NativeMemory.Alloc(_Count, StringSize);
+        return (std.wstring*)NativeMemory.Alloc(_Count, StringSize);
     }
 
-    internal static unsafe char* StringChars(std.gj* str)
+    internal static unsafe char* StringChars(std.wstring* str)
     {
         if (SmallBufferSize <= *(uint*)((byte*)str + StringCapacityOffset))
         {
@@ -36,7 +36,7 @@ internal partial class Module1
         return (char*)str;
     }
 
-    internal static unsafe std.gj* dpq(std.gj* str, std.gj* _Right, uint _Roff, uint _Count)
+    internal static unsafe std.wstring* dpq(std.wstring* str, std.wstring* _Right, uint _Roff, uint _Count)
     {
         uint length = *(uint*)((byte*)_Right + StringLengthOffset) - _Roff;
         if (_Count < length)
@@ -64,12 +64,12 @@ internal partial class Module1
         return str;
     }
 
-    internal static unsafe void gmg(std.gj* str, std.gj* _Right)
+    internal static unsafe void gmg(std.wstring* str, std.wstring* _Right)
     {
         dpq(str, _Right, 0u, uint.MaxValue);
     }
 
-    internal static unsafe void fxt(FileName* _First, uint _Count, FileName* _Pval, std.adu* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe void fxt(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
     {
         for (; _Count != 0u; _Count--, _First = (FileName*)((byte*)_First + StringSize))
         {
@@ -77,7 +77,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe FileName* fzx(FileName* _First, FileName* _Last, FileName* _Dest, std.adu* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe FileName* fzx(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
     {
         for (; _First != _Last; _First = (FileName*)((byte*)_First + StringSize), _Dest = (FileName*)((byte*)_Dest + StringSize))
         {
@@ -86,38 +86,38 @@ internal partial class Module1
         return _Dest;
     }
 
-    internal static unsafe std.gj* gcg(std.gj* _First, std.gj* _Last, std.gj* _Dest, std.afm* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe std.wstring* gcg(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
     {
-        for (; _First != _Last; _First = (std.gj*)((byte*)_First + StringSize), _Dest = (std.gj*)((byte*)_Dest + StringSize))
+        for (; _First != _Last; _First = (std.wstring*)((byte*)_First + StringSize), _Dest = (std.wstring*)((byte*)_Dest + StringSize))
         {
             ConstructElement(_Al, _Dest, _First);
         }
         return _Dest;
     }
 
-    internal static unsafe void fwe(std.afl* vector)
+    internal static unsafe void fwe(std.wstring_vector* vector)
     {
-        std.gj** fields = (std.gj**)vector;
-        DestroyRange(fields[VectorFirst], fields[VectorLast], (std.afm*)((byte*)vector + VectorAllocatorOffset));
+        std.wstring** fields = (std.wstring**)vector;
+        DestroyRange(fields[VectorFirst], fields[VectorLast], (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset));
         delete(fields[VectorFirst]);
         fields[VectorFirst] = null;
         fields[VectorLast] = null;
         fields[VectorEnd] = null;
     }
 
-    internal static unsafe void fyx(std.afl* vector, uint _Count)
+    internal static unsafe void fyx(std.wstring_vector* vector, uint _Count)
     {
         uint size = Size(vector);
         if (Capacity(vector) < size + _Count)
         {
-            std.gj** fields = (std.gj**)vector;
+            std.wstring** fields = (std.wstring**)vector;
             uint capacity = GrowTo(vector, size + _Count);
-            std.gj* storage = Allocate((std.afm*)((byte*)vector + VectorAllocatorOffset), capacity);
+            std.wstring* storage = Allocate((std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), capacity);
             UninitializedMove(vector, fields[VectorFirst], fields[VectorLast], storage);
             fwe(vector);
             fields[VectorFirst] = storage;
-            fields[VectorLast] = (std.gj*)((byte*)storage + size * StringSize);
-            fields[VectorEnd] = (std.gj*)((byte*)storage + capacity * StringSize);
+            fields[VectorLast] = (std.wstring*)((byte*)storage + size * StringSize);
+            fields[VectorEnd] = (std.wstring*)((byte*)storage + capacity * StringSize);
         }
     }
 
@@ -127,7 +127,7 @@ internal partial class Module1
 
     internal static unsafe ReadOnlySpan<char> StringSpan(FileName* name)
     {
-        return new ReadOnlySpan<char>(StringChars((std.gj*)name), *(int*)((byte*)name + StringLengthOffset));
+        return new ReadOnlySpan<char>(StringChars((std.wstring*)name), *(int*)((byte*)name + StringLengthOffset));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -151,7 +151,7 @@ internal partial class Module1
 
     internal static unsafe void gav(char* _First, char* _Last, int _Ideal)
     {
-        std.afz bounds;
+        std.char_pointer_pair bounds;
         char** mid = (char**)&bounds;
         while (32 < _Last - _First && 0 < _Ideal)
         {
@@ -251,7 +251,7 @@ internal partial class Module1
         return _First;
     }
 
-    internal static unsafe void fyt(boost.afw* function, boost.afw* f)
+    internal static unsafe void fyt(boost.finder_function* function, boost.finder_function* f)
     {
         void* vtable = *(void**)f;
         if (vtable == null)
@@ -269,9 +269,9 @@ internal partial class Module1
         *(void**)function = vtable;
     }
 
-    internal static unsafe void fxv(boost.algorithm.afr* iterator)
+    internal static unsafe void fxv(boost.algorithm.split_iterator* iterator)
     {
-        boost.afw* finder = (boost.afw*)iterator;
+        boost.finder_function* finder = (boost.finder_function*)iterator;
         void* vtable = *(void**)finder;
         if (vtable != null && ((nint)vtable & 1) == 0)
         {
@@ -280,12 +280,12 @@ internal partial class Module1
         *(void**)finder = null;
     }
 
-    internal static unsafe void fyb(boost.algorithm.afr* iterator, boost.algorithm.afr* other)
+    internal static unsafe void fyb(boost.algorithm.split_iterator* iterator, boost.algorithm.split_iterator* other)
     {
         if (iterator != other)
         {
             fxv(iterator);
-            fyt((boost.afw*)iterator, (boost.afw*)other);
+            fyt((boost.finder_function*)iterator, (boost.finder_function*)other);
         }
     }
 }

@@ -10,47 +10,47 @@ namespace std
 {
     // A wide string: up to 7 chars inline or a heap pointer, then length, capacity and allocator.
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct gj
+    internal struct wstring
     {
     }
 
     // A list of wide strings: first, last, end.
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct afl
+    internal struct wstring_vector
     {
     }
 
-    // An iterator of gj.
+    // An iterator of wstring.
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct afi
+    internal struct wstring_vector_iterator
     {
     }
 
     // An iterator of FileName.
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct ada
+    internal struct file_name_iterator
     {
     }
 
     // An iterator of char.
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct qf
+    internal struct char_iterator
     {
     }
 
     // A pair of char pointers.
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal struct afz
+    internal struct char_pointer_pair
     {
     }
 
     // The allocator of FileName.
-    internal struct adu
+    internal struct file_name_allocator
     {
     }
 
-    // The allocator of gj.
-    internal struct afm
+    // The allocator of wstring.
+    internal struct wstring_allocator
     {
     }
 
@@ -75,25 +75,25 @@ namespace boost
 {
     // A finder function: vtable pointer, then a 24-byte function buffer.
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct afw
+    internal struct finder_function
     {
     }
 
-    // An iterator: an afr, then an afg.
+    // An iterator: a split_iterator, then a transform_functor.
     [StructLayout(LayoutKind.Sequential, Size = 40)]
-    internal struct afs
+    internal struct transform_iterator
     {
     }
 
-    // An iterator: an afr.
+    // An iterator: a split_iterator.
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct aft
+    internal struct split_iterator_adaptor
     {
     }
 
     // An iterator range: two 32-bit words.
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct afq
+    internal struct iterator_range
     {
     }
 }
@@ -102,33 +102,33 @@ namespace boost.algorithm
 {
     // A split iterator: its finder function.
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct afr
+    internal struct split_iterator
     {
     }
 }
 
 namespace boost.algorithm.detail
 {
-    // A finder function, laid out as boost.afw.
+    // A finder function, laid out as boost.finder_function.
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal struct afv
+    internal struct finder_function
     {
     }
 
     // A character set: 8 chars inline or a heap pointer, then its size.
     [StructLayout(LayoutKind.Sequential, Size = 20)]
-    internal struct afp
+    internal struct character_set
     {
     }
 
-    internal struct afg
+    internal struct transform_functor
     {
     }
 }
 
 namespace boost.detail
 {
-    internal struct afy
+    internal struct traversal_category
     {
     }
 }
@@ -137,7 +137,7 @@ namespace boost.detail.function
 {
     // A function's vtable: manager, invoker.
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal struct afx
+    internal struct vtable
     {
     }
 }
