@@ -58,6 +58,6 @@ internal static unsafe class Program
             Console.WriteLine($"{Text(name)}: {count} separators");
         }
         Module1.ReleaseCharacterSet(&separators);
-        Module1.fwe(&list);
+        Module1.ReleaseVector(&list);
     }
 }

@@ -88,8 +88,8 @@ public unsafe class Module1Tests
             Assert.Equal(0u, Module1.Size(&source));
             Assert.Equal(0u, Module1.Capacity(&source));
         }
-        Module1.fwe(&list);
-        Module1.fwe(&handed);
+        Module1.ReleaseVector(&list);
+        Module1.ReleaseVector(&handed);
     }
 
     [Fact]
@@ -146,11 +146,11 @@ public unsafe class Module1Tests
         Assert.Equal(7u, CapacityOf(&seven));
         Assert.True(Module1.StringChars(&eight) != (char*)&eight);
 
-        Module1.gmg(&eight, &seven);
+        Module1.AssignString(&eight, &seven);
         Assert.Equal("1234567", Text(&eight));
         Assert.Equal(8u, CapacityOf(&eight));
         Make(&seven, "a-name-longer-than-eight");
-        Module1.gmg(&eight, &seven);
+        Module1.AssignString(&eight, &seven);
         Assert.Equal("a-name-longer-than-eight", Text(&eight));
         Module1.DestroyString(&seven);
         Module1.DestroyString(&eight);
@@ -164,7 +164,7 @@ public unsafe class Module1Tests
         Assert.Equal(6u, Module1.Capacity(&list));
         Module1.PushBack(&list, At(&list, 0));
         Assert.Equal(new[] { "first-long-name", "b", "c", "d", "e", "first-long-name" }, Names(&list));
-        Module1.fwe(&list);
+        Module1.ReleaseVector(&list);
     }
 
     private static FileName* Run(std.wstring* names, params string[] texts)
@@ -302,7 +302,7 @@ public unsafe class Module1Tests
             Assert.Equal(Sorted(text), new string(chars, 0, text.Length));
 
             Module1.CopyChars(source, source + text.Length, chars);
-            Module1.gav(chars, chars + text.Length, 1);
+            Module1.IntroSort(chars, chars + text.Length, 1);
             Assert.Equal(Sorted(text), new string(chars, 0, text.Length));
         }
     }

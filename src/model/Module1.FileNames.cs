@@ -17,7 +17,7 @@ internal partial class Module1
     internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        fxt(_First, _Count, _Pval, _Al, 0, tag);
+        UninitializedFillN(_First, _Count, _Pval, _Al, 0, tag);
     }
 
     internal static unsafe void DestroyRange(std.wstring* _First, std.wstring* _Last, std.wstring_allocator* _Al)
@@ -46,7 +46,7 @@ internal partial class Module1
             void* storage = *(void**)characterSet;
             if (storage != null)
             {
-                ggw(storage);
+                FreeStorage(storage);
             }
         }
     }
@@ -63,7 +63,7 @@ internal partial class Module1
             *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
             *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
             *(char*)_Ptr = '\0';
-            dpq((std.wstring*)_Ptr, (std.wstring*)_Val, 0u, uint.MaxValue);
+            AssignSubstring((std.wstring*)_Ptr, (std.wstring*)_Val, 0u, uint.MaxValue);
             constructed = true;
         }
         finally
@@ -83,7 +83,7 @@ internal partial class Module1
     internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return fzx(_First, _Last, _Dest, _Al, 0, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, 0, tag);
     }
 
     internal static unsafe FileName* FileNameValueType(FileName* value)
@@ -116,25 +116,25 @@ internal partial class Module1
 
     internal static unsafe void DestroyIterator(boost.transform_iterator* iterator)
     {
-        fxv((boost.algorithm.split_iterator*)iterator);
+        ClearFinder((boost.algorithm.split_iterator*)iterator);
     }
 
     [SpecialName]
     internal static unsafe boost.transform_iterator* AssignIterator(boost.transform_iterator* iterator, boost.transform_iterator* other)
     {
-        fyb((boost.algorithm.split_iterator*)iterator, (boost.algorithm.split_iterator*)other);
+        CopyIterator((boost.algorithm.split_iterator*)iterator, (boost.algorithm.split_iterator*)other);
         return iterator;
     }
 
     internal static unsafe void DestroyIterator(boost.split_iterator_adaptor* iterator)
     {
-        fxv((boost.algorithm.split_iterator*)iterator);
+        ClearFinder((boost.algorithm.split_iterator*)iterator);
     }
 
     [SpecialName]
     internal static unsafe boost.split_iterator_adaptor* AssignIterator(boost.split_iterator_adaptor* iterator, boost.split_iterator_adaptor* other)
     {
-        fyb((boost.algorithm.split_iterator*)iterator, (boost.algorithm.split_iterator*)other);
+        CopyIterator((boost.algorithm.split_iterator*)iterator, (boost.algorithm.split_iterator*)other);
         return iterator;
     }
 
@@ -142,7 +142,7 @@ internal partial class Module1
     {
         if (vector != _Right)
         {
-            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            SwapContainerBases((std._Container_base0*)vector, (std._Container_base0*)_Right);
             std.wstring** left = (std.wstring**)vector;
             std.wstring** right = (std.wstring**)_Right;
             std.wstring* first = left[VectorFirst];
@@ -165,8 +165,8 @@ internal partial class Module1
         left[VectorEnd] = null;
         if (vector != _Right)
         {
-            fwe(vector);
-            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            ReleaseVector(vector);
+            SwapContainerBases((std._Container_base0*)vector, (std._Container_base0*)_Right);
             std.wstring** right = (std.wstring**)_Right;
             left[VectorFirst] = right[VectorFirst];
             left[VectorLast] = right[VectorLast];
@@ -182,8 +182,8 @@ internal partial class Module1
     {
         if (vector != _Right)
         {
-            fwe(vector);
-            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            ReleaseVector(vector);
+            SwapContainerBases((std._Container_base0*)vector, (std._Container_base0*)_Right);
             std.wstring** left = (std.wstring**)vector;
             std.wstring** right = (std.wstring**)_Right;
             left[VectorFirst] = right[VectorFirst];
@@ -214,7 +214,7 @@ internal partial class Module1
     internal static unsafe boost.algorithm.detail.finder_function* CopyFunction(boost.algorithm.detail.finder_function* function, boost.algorithm.detail.finder_function* Other)
     {
         *(void**)function = null;
-        fyt((boost.finder_function*)function, (boost.finder_function*)Other);
+        AssignFunction((boost.finder_function*)function, (boost.finder_function*)Other);
         return function;
     }
 
@@ -222,8 +222,8 @@ internal partial class Module1
     {
         if (vector != _Right)
         {
-            fwe(vector);
-            gka((std._Container_base0*)vector, (std._Container_base0*)_Right);
+            ReleaseVector(vector);
+            SwapContainerBases((std._Container_base0*)vector, (std._Container_base0*)_Right);
             std.wstring** left = (std.wstring**)vector;
             std.wstring** right = (std.wstring**)_Right;
             left[VectorFirst] = right[VectorFirst];
@@ -245,7 +245,7 @@ internal partial class Module1
     internal static unsafe boost.finder_function* CopyFunction(boost.finder_function* function, boost.finder_function* f)
     {
         *(void**)function = null;
-        fyt(function, f);
+        AssignFunction(function, f);
         return function;
     }
 
@@ -259,13 +259,13 @@ internal partial class Module1
             long index = ((byte*)_Val - (byte*)fields[VectorFirst]) / StringSize;
             if (last == fields[VectorEnd])
             {
-                fyx(vector, 1u);
+                Reserve(vector, 1u);
             }
             source = (std.wstring*)((byte*)fields[VectorFirst] + index * StringSize);
         }
         else if (last == fields[VectorEnd])
         {
-            fyx(vector, 1u);
+            Reserve(vector, 1u);
         }
         std.wstring* element = fields[VectorLast];
         bool constructed = false;
@@ -276,7 +276,7 @@ internal partial class Module1
                 *(uint*)((byte*)element + StringCapacityOffset) = SmallCapacity;
                 *(uint*)((byte*)element + StringLengthOffset) = 0u;
                 *(char*)element = '\0';
-                gmg(element, source);
+                AssignString(element, source);
             }
             constructed = true;
         }
@@ -362,7 +362,7 @@ internal partial class Module1
 
     internal static unsafe std.wstring* Allocate(std.wstring_allocator* allocator, uint _Count)
     {
-        return gaj(_Count, 0);
+        return AllocateStrings(_Count, 0);
     }
 
     internal static unsafe uint MaxSize(std.wstring_allocator* allocator)
@@ -385,7 +385,7 @@ internal partial class Module1
 
     internal static unsafe void Sort(char* _First, char* _Last)
     {
-        gav(_First, _Last, (int)(_Last - _First));
+        IntroSort(_First, _Last, (int)(_Last - _First));
     }
 
     internal static unsafe FileName* Rotate(FileName* _First, FileName* _Mid, FileName* _Last)
@@ -406,7 +406,7 @@ internal partial class Module1
             long offset = (byte*)_First2 - (byte*)_First1;
             do
             {
-                if (!ggn(_First1, (FileName*)((byte*)_First1 + offset)))
+                if (!FileNamesEqual(_First1, (FileName*)((byte*)_First1 + offset)))
                 {
                     return false;
                 }
@@ -425,11 +425,11 @@ internal partial class Module1
             {
                 return false;
             }
-            if (ggp(_First1, _First2))
+            if (FileNameLess(_First1, _First2))
             {
                 return true;
             }
-            if (ggp(_First2, _First1))
+            if (FileNameLess(_First2, _First1))
             {
                 return false;
             }
@@ -494,7 +494,7 @@ internal partial class Module1
             *(uint*)((byte*)_Pdest + StringCapacityOffset) = SmallCapacity;
             *(uint*)((byte*)_Pdest + StringLengthOffset) = 0u;
             *(char*)_Pdest = '\0';
-            gmg(_Pdest, _Src);
+            AssignString(_Pdest, _Src);
             constructed = true;
         }
         finally
@@ -514,7 +514,7 @@ internal partial class Module1
         {
             do
             {
-                gmg(destNext, next);
+                AssignString(destNext, next);
                 destNext = (std.wstring*)((byte*)destNext + StringSize);
                 next = (std.wstring*)((byte*)next + StringSize);
             } while (next != _Last);
@@ -525,7 +525,7 @@ internal partial class Module1
     internal static unsafe std.wstring* UninitializedMove(std.wstring_vector* vector, std.wstring* _First, std.wstring* _Last, std.wstring* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return gcg(_First, _Last, _Ptr, (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), 0, tag);
+        return UninitializedCopy(_First, _Last, _Ptr, (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), 0, tag);
     }
 
     internal static unsafe void ConstructElement(std.wstring_allocator* allocator, std.wstring* _Ptr, std.wstring* _Val)
@@ -540,7 +540,7 @@ internal partial class Module1
             *(uint*)((byte*)_Ptr + StringCapacityOffset) = SmallCapacity;
             *(uint*)((byte*)_Ptr + StringLengthOffset) = 0u;
             *(char*)_Ptr = '\0';
-            gmg(_Ptr, _Val);
+            AssignString(_Ptr, _Val);
             constructed = true;
         }
         finally
@@ -570,13 +570,13 @@ internal partial class Module1
 
     internal static unsafe boost.transform_iterator* ConstructIterator(boost.transform_iterator* iterator, boost.algorithm.split_iterator* x, boost.algorithm.detail.transform_functor f)
     {
-        fyb((boost.algorithm.split_iterator*)iterator, x);
+        CopyIterator((boost.algorithm.split_iterator*)iterator, x);
         return iterator;
     }
 
     internal static unsafe boost.split_iterator_adaptor* ConstructIterator(boost.split_iterator_adaptor* iterator, boost.algorithm.split_iterator* iter)
     {
-        fyb((boost.algorithm.split_iterator*)iterator, iter);
+        CopyIterator((boost.algorithm.split_iterator*)iterator, iter);
         return iterator;
     }
 
@@ -634,7 +634,7 @@ internal partial class Module1
         {
             do
             {
-                gmg(_Dest, _First);
+                AssignString(_Dest, _First);
                 _Dest = (std.wstring*)((byte*)_Dest + StringSize);
                 _First = (std.wstring*)((byte*)_First + StringSize);
             } while (_First != _Last);
@@ -645,7 +645,7 @@ internal partial class Module1
     internal static unsafe std.wstring* UninitializedCopy(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return gcg(_First, _Last, _Dest, _Al, 0, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, 0, tag);
     }
 
     internal static unsafe void DestroyString(std.wstring* _Ptr)
@@ -812,12 +812,12 @@ internal partial class Module1
 
     internal static unsafe void SortHeap(char* _First, char* _Last)
     {
-        gcn(_First, _Last);
+        PopHeapToEnd(_First, _Last);
     }
 
     internal static unsafe void InsertionSort(char* _First, char* _Last)
     {
-        gco(_First, _Last, 0);
+        InsertionSort(_First, _Last, 0);
     }
 
     internal static unsafe int* DistanceType(FileName* iterator)
@@ -859,7 +859,7 @@ internal partial class Module1
                 }
                 do
                 {
-                    gdp(hole, next);
+                    SwapFileNames(hole, next);
                     hole = next;
                     int remaining = (int)(((byte*)_Last - (byte*)next) / StringSize);
                     if (shift < remaining)
@@ -890,7 +890,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool BinarySearch(char* _First, char* _Last, char* _Val)
     {
-        _First = gdr(_First, _Last, _Val, 0);
+        _First = LowerBound(_First, _Last, _Val, 0);
         return _First != _Last && *_Val >= *_First;
     }
 
@@ -916,9 +916,9 @@ internal partial class Module1
             int step = (count + 1) / 8;
             low = _First + step;
             high = _Last - step;
-            gdg(_First, low, _First + 2 * step);
-            gdg(_Mid - step, _Mid, _Mid + step);
-            gdg(_Last - 2 * step, high, _Last);
+            SortThree(_First, low, _First + 2 * step);
+            SortThree(_Mid - step, _Mid, _Mid + step);
+            SortThree(_Last - 2 * step, high, _Last);
         }
         if (*_Mid < *low)
         {

@@ -12,7 +12,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void ggw(void* _Ptr)
+    internal static unsafe void FreeStorage(void* _Ptr)
     {
         delete(_Ptr);
     }
@@ -22,7 +22,7 @@ internal partial class Module1
         NativeMemory.Copy(_Src, _Dest, _Count);
     }
 
-    internal static unsafe std.wstring* gaj(uint _Count, int __unnamed001)
+    internal static unsafe std.wstring* AllocateStrings(uint _Count, int __unnamed001)
     {
         return (std.wstring*)NativeMemory.Alloc(_Count, StringSize);
     }
@@ -36,7 +36,7 @@ internal partial class Module1
         return (char*)str;
     }
 
-    internal static unsafe std.wstring* dpq(std.wstring* str, std.wstring* _Right, uint _Roff, uint _Count)
+    internal static unsafe std.wstring* AssignSubstring(std.wstring* str, std.wstring* _Right, uint _Roff, uint _Count)
     {
         uint length = *(uint*)((byte*)_Right + StringLengthOffset) - _Roff;
         if (_Count < length)
@@ -64,12 +64,12 @@ internal partial class Module1
         return str;
     }
 
-    internal static unsafe void gmg(std.wstring* str, std.wstring* _Right)
+    internal static unsafe void AssignString(std.wstring* str, std.wstring* _Right)
     {
-        dpq(str, _Right, 0u, uint.MaxValue);
+        AssignSubstring(str, _Right, 0u, uint.MaxValue);
     }
 
-    internal static unsafe void fxt(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
     {
         for (; _Count != 0u; _Count--, _First = (FileName*)((byte*)_First + StringSize))
         {
@@ -77,7 +77,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe FileName* fzx(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
     {
         for (; _First != _Last; _First = (FileName*)((byte*)_First + StringSize), _Dest = (FileName*)((byte*)_Dest + StringSize))
         {
@@ -86,7 +86,7 @@ internal partial class Module1
         return _Dest;
     }
 
-    internal static unsafe std.wstring* gcg(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe std.wstring* UninitializedCopy(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
     {
         for (; _First != _Last; _First = (std.wstring*)((byte*)_First + StringSize), _Dest = (std.wstring*)((byte*)_Dest + StringSize))
         {
@@ -95,7 +95,7 @@ internal partial class Module1
         return _Dest;
     }
 
-    internal static unsafe void fwe(std.wstring_vector* vector)
+    internal static unsafe void ReleaseVector(std.wstring_vector* vector)
     {
         std.wstring** fields = (std.wstring**)vector;
         DestroyRange(fields[VectorFirst], fields[VectorLast], (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset));
@@ -105,7 +105,7 @@ internal partial class Module1
         fields[VectorEnd] = null;
     }
 
-    internal static unsafe void fyx(std.wstring_vector* vector, uint _Count)
+    internal static unsafe void Reserve(std.wstring_vector* vector, uint _Count)
     {
         uint size = Size(vector);
         if (Capacity(vector) < size + _Count)
@@ -114,14 +114,14 @@ internal partial class Module1
             uint capacity = GrowTo(vector, size + _Count);
             std.wstring* storage = Allocate((std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), capacity);
             UninitializedMove(vector, fields[VectorFirst], fields[VectorLast], storage);
-            fwe(vector);
+            ReleaseVector(vector);
             fields[VectorFirst] = storage;
             fields[VectorLast] = (std.wstring*)((byte*)storage + size * StringSize);
             fields[VectorEnd] = (std.wstring*)((byte*)storage + capacity * StringSize);
         }
     }
 
-    internal static unsafe void gka(std._Container_base0* __unnamed000, std._Container_base0* __unnamed001)
+    internal static unsafe void SwapContainerBases(std._Container_base0* __unnamed000, std._Container_base0* __unnamed001)
     {
     }
 
@@ -131,25 +131,25 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ggn(FileName* _Left, FileName* _Right)
+    internal static unsafe bool FileNamesEqual(FileName* _Left, FileName* _Right)
     {
         return StringSpan(_Left).SequenceEqual(StringSpan(_Right));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ggp(FileName* _Left, FileName* _Right)
+    internal static unsafe bool FileNameLess(FileName* _Left, FileName* _Right)
     {
         return StringSpan(_Left).SequenceCompareTo(StringSpan(_Right)) < 0;
     }
 
-    internal static unsafe void gdp(FileName* _Left, FileName* _Right)
+    internal static unsafe void SwapFileNames(FileName* _Left, FileName* _Right)
     {
         FileName temp = *_Left;
         *_Left = *_Right;
         *_Right = temp;
     }
 
-    internal static unsafe void gav(char* _First, char* _Last, int _Ideal)
+    internal static unsafe void IntroSort(char* _First, char* _Last, int _Ideal)
     {
         std.char_pointer_pair bounds;
         char** mid = (char**)&bounds;
@@ -160,12 +160,12 @@ internal partial class Module1
             _Ideal += _Ideal / 2;
             if (mid[0] - _First < _Last - mid[1])
             {
-                gav(_First, mid[0], _Ideal);
+                IntroSort(_First, mid[0], _Ideal);
                 _First = mid[1];
             }
             else
             {
-                gav(mid[1], _Last, _Ideal);
+                IntroSort(mid[1], _Last, _Ideal);
                 _Last = mid[0];
             }
         }
@@ -180,7 +180,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void gcn(char* _First, char* _Last)
+    internal static unsafe void PopHeapToEnd(char* _First, char* _Last)
     {
         while (1 < _Last - _First)
         {
@@ -208,7 +208,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void gco(char* _First, char* _Last, int __unnamed002)
+    internal static unsafe void InsertionSort(char* _First, char* _Last, int __unnamed002)
     {
         for (char* next = _First + 1; next < _Last; next++)
         {
@@ -222,7 +222,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void gdg(char* _First, char* _Mid, char* _Last)
+    internal static unsafe void SortThree(char* _First, char* _Mid, char* _Last)
     {
         char first = *_First;
         char mid = *_Mid;
@@ -232,7 +232,7 @@ internal partial class Module1
         *_Mid = (char)Math.Max(Math.Min(first, mid), Math.Min(Math.Max(first, mid), last));
     }
 
-    internal static unsafe char* gdr(char* _First, char* _Last, char* _Val, int __unnamed003)
+    internal static unsafe char* LowerBound(char* _First, char* _Last, char* _Val, int __unnamed003)
     {
         long count = _Last - _First;
         while (0 < count)
@@ -251,7 +251,7 @@ internal partial class Module1
         return _First;
     }
 
-    internal static unsafe void fyt(boost.finder_function* function, boost.finder_function* f)
+    internal static unsafe void AssignFunction(boost.finder_function* function, boost.finder_function* f)
     {
         void* vtable = *(void**)f;
         if (vtable == null)
@@ -269,7 +269,7 @@ internal partial class Module1
         *(void**)function = vtable;
     }
 
-    internal static unsafe void fxv(boost.algorithm.split_iterator* iterator)
+    internal static unsafe void ClearFinder(boost.algorithm.split_iterator* iterator)
     {
         boost.finder_function* finder = (boost.finder_function*)iterator;
         void* vtable = *(void**)finder;
@@ -280,12 +280,12 @@ internal partial class Module1
         *(void**)finder = null;
     }
 
-    internal static unsafe void fyb(boost.algorithm.split_iterator* iterator, boost.algorithm.split_iterator* other)
+    internal static unsafe void CopyIterator(boost.algorithm.split_iterator* iterator, boost.algorithm.split_iterator* other)
     {
         if (iterator != other)
         {
-            fxv(iterator);
-            fyt((boost.finder_function*)iterator, (boost.finder_function*)other);
+            ClearFinder(iterator);
+            AssignFunction((boost.finder_function*)iterator, (boost.finder_function*)other);
         }
     }
 }
