@@ -96,7 +96,7 @@ internal partial class Module1
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    internal static unsafe void DestroyRange(std.wstring* _First, std.wstring* _Last, std.wstring_allocator* _Al, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe void DestroyRange(std.wstring* _First, std.wstring* _Last, std.wstring_allocator* _Al, std._Nonscalar_ptr_iterator_tag tag)
     {
         if (_First != _Last)
         {
@@ -211,10 +211,10 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe boost.algorithm.detail.finder_function* CopyFunction(boost.algorithm.detail.finder_function* function, boost.algorithm.detail.finder_function* Other)
+    internal static unsafe boost.algorithm.detail.finder_function* CopyFunction(boost.algorithm.detail.finder_function* function, boost.algorithm.detail.finder_function* other)
     {
         *(void**)function = null;
-        AssignFunction((boost.finder_function*)function, (boost.finder_function*)Other);
+        AssignFunction((boost.finder_function*)function, (boost.finder_function*)other);
         return function;
     }
 
@@ -608,7 +608,7 @@ internal partial class Module1
         return tag;
     }
 
-    internal static unsafe void Rotate(FileName* _First, FileName* _Mid, FileName* _Last, std.random_access_iterator_tag __unnamed003)
+    internal static unsafe void Rotate(FileName* _First, FileName* _Mid, FileName* _Last, std.random_access_iterator_tag tag)
     {
         RotateCycles(_First, _Mid, _Last, null, null);
     }
@@ -628,7 +628,7 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal static unsafe std.wstring* CopyConstructRange(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std._Nonscalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe std.wstring* CopyConstructRange(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std._Nonscalar_ptr_iterator_tag tag)
     {
         if (_First != _Last)
         {
@@ -685,7 +685,7 @@ internal partial class Module1
         return (int)((*(byte**)iterator - *(byte**)_Right) / StringSize);
     }
 
-    internal static unsafe char* CopyChars(char* _First, char* _Last, char* _Dest, std._Scalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe char* CopyChars(char* _First, char* _Last, char* _Dest, std._Scalar_ptr_iterator_tag tag)
     {
         uint byteCount = (uint)((_Last - _First) * 2);
         memmove(_Dest, _First, byteCount);
@@ -825,7 +825,7 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe void RotateCycles(FileName* _First, FileName* _Mid, FileName* _Last, int* __unnamed003, FileName* __unnamed004)
+    internal static unsafe void RotateCycles(FileName* _First, FileName* _Mid, FileName* _Last, int* distanceType, FileName* valueType)
     {
         int shift = (int)(((byte*)_Mid - (byte*)_First) / StringSize);
         int count = (int)(((byte*)_Last - (byte*)_First) / StringSize);
@@ -877,12 +877,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void AccumulateDistance(FileName* _First, FileName* _Last, int* _Off, std.random_access_iterator_tag __unnamed003)
+    internal static unsafe void AccumulateDistance(FileName* _First, FileName* _Last, int* _Off, std.random_access_iterator_tag tag)
     {
         *_Off = (int)(*_Off + ((byte*)_Last - (byte*)_First) / StringSize);
     }
 
-    internal static unsafe void Advance(FileName** _Where, int _Off, std.random_access_iterator_tag __unnamed002)
+    internal static unsafe void Advance(FileName** _Where, int _Off, std.random_access_iterator_tag tag)
     {
         *_Where = (FileName*)((byte*)*_Where + _Off * StringSize);
     }
@@ -948,7 +948,7 @@ internal partial class Module1
         return pair;
     }
 
-    internal static unsafe void BuildHeap(char* _First, char* _Last, int* __unnamed002, char* __unnamed003)
+    internal static unsafe void BuildHeap(char* _First, char* _Last, int* distanceType, char* valueType)
     {
         int bottom = (int)(_Last - _First);
         int start = bottom / 2;

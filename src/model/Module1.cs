@@ -22,7 +22,7 @@ internal partial class Module1
         NativeMemory.Copy(_Src, _Dest, _Count);
     }
 
-    internal static unsafe std.wstring* AllocateStrings(uint _Count, int __unnamed001)
+    internal static unsafe std.wstring* AllocateStrings(uint _Count, int unused)
     {
         return (std.wstring*)NativeMemory.Alloc(_Count, StringSize);
     }
@@ -69,7 +69,7 @@ internal partial class Module1
         AssignSubstring(str, _Right, 0u, uint.MaxValue);
     }
 
-    internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al, int unused, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; _Count != 0u; _Count--, _First = (FileName*)((byte*)_First + StringSize))
         {
@@ -77,7 +77,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al, int unused, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; _First != _Last; _First = (FileName*)((byte*)_First + StringSize), _Dest = (FileName*)((byte*)_Dest + StringSize))
         {
@@ -86,7 +86,7 @@ internal partial class Module1
         return _Dest;
     }
 
-    internal static unsafe std.wstring* UninitializedCopy(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al, int __unnamed004, std._Nonscalar_ptr_iterator_tag __unnamed005)
+    internal static unsafe std.wstring* UninitializedCopy(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al, int unused, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; _First != _Last; _First = (std.wstring*)((byte*)_First + StringSize), _Dest = (std.wstring*)((byte*)_Dest + StringSize))
         {
@@ -121,7 +121,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SwapContainerBases(std._Container_base0* __unnamed000, std._Container_base0* __unnamed001)
+    internal static unsafe void SwapContainerBases(std._Container_base0* left, std._Container_base0* right)
     {
     }
 
@@ -208,7 +208,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void InsertionSort(char* _First, char* _Last, int __unnamed002)
+    internal static unsafe void InsertionSort(char* _First, char* _Last, int unused)
     {
         for (char* next = _First + 1; next < _Last; next++)
         {
@@ -232,7 +232,7 @@ internal partial class Module1
         *_Mid = (char)Math.Max(Math.Min(first, mid), Math.Min(Math.Max(first, mid), last));
     }
 
-    internal static unsafe char* LowerBound(char* _First, char* _Last, char* _Val, int __unnamed003)
+    internal static unsafe char* LowerBound(char* _First, char* _Last, char* _Val, int unused)
     {
         long count = _Last - _First;
         while (0 < count)
