@@ -16,8 +16,7 @@ internal partial class Module1
 
     internal static unsafe void UninitializedFillN(FileName* _First, uint _Count, FileName* _Pval, std.file_name_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        UninitializedFillN(_First, _Count, _Pval, _Al, 0, tag);
+        UninitializedFillN(_First, _Count, _Pval, _Al, 0, default);
     }
 
     internal static unsafe void DestroyRange(std.wstring* _First, std.wstring* _Last, std.wstring_allocator* _Al)
@@ -70,7 +69,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)_Ptr, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -82,8 +81,7 @@ internal partial class Module1
 
     internal static unsafe FileName* UninitializedCopy(FileName* _First, FileName* _Last, FileName* _Dest, std.file_name_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopy(_First, _Last, _Dest, _Al, 0, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, 0, default);
     }
 
     internal static unsafe FileName* FileNameValueType(FileName* value)
@@ -284,7 +282,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)element, (void*)element);
+                delete(element, element);
             }
         }
         fields[VectorLast] = (std.wstring*)((byte*)fields[VectorLast] + StringSize);
@@ -501,7 +499,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)_Pdest, (void*)_Pdest);
+                delete(_Pdest, _Pdest);
             }
         }
     }
@@ -524,8 +522,7 @@ internal partial class Module1
 
     internal static unsafe std.wstring* UninitializedMove(std.wstring_vector* vector, std.wstring* _First, std.wstring* _Last, std.wstring* _Ptr)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopy(_First, _Last, _Ptr, (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), 0, tag);
+        return UninitializedCopy(_First, _Last, _Ptr, (std.wstring_allocator*)((byte*)vector + VectorAllocatorOffset), 0, default);
     }
 
     internal static unsafe void ConstructElement(std.wstring_allocator* allocator, std.wstring* _Ptr, std.wstring* _Val)
@@ -547,7 +544,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)_Ptr, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -644,8 +641,7 @@ internal partial class Module1
 
     internal static unsafe std.wstring* UninitializedCopy(std.wstring* _First, std.wstring* _Last, std.wstring* _Dest, std.wstring_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopy(_First, _Last, _Dest, _Al, 0, tag);
+        return UninitializedCopy(_First, _Last, _Dest, _Al, 0, default);
     }
 
     internal static unsafe void DestroyString(std.wstring* _Ptr)
@@ -670,9 +666,9 @@ internal partial class Module1
         *(char*)str = '\0';
         if ((flags & 1u) != 0u)
         {
-            delete((void*)str);
+            delete(str);
         }
-        return (void*)str;
+        return str;
     }
 
     internal static unsafe char* CharIteratorPointer(std.char_iterator* iterator)
